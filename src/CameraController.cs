@@ -542,9 +542,9 @@ public class CameraController : LittleMissBehaviour
             // After a loss the camera eases back to the default view. Smooth time goes 2→3 s as
             // distance reaches 15 units.
             float dist = Vector2.Distance(camera.transform.position, defaultPos);
-            float smoothTime = Mathf.Lerp(2, 3, dist / RESTART_SMARTCAM_MAX_DELAY_PHONE);
+            float lostSmoothTime = Mathf.Lerp(2, 3, dist / RESTART_SMARTCAM_MAX_DELAY_PHONE);
 
-            camera.transform.position = Vector3.SmoothDamp(camera.transform.position, defaultPos, ref moveVelocity, smoothTime);
+            camera.transform.position = Vector3.SmoothDamp(camera.transform.position, defaultPos, ref moveVelocity, lostSmoothTime);
 
             float sizeDist = Mathf.Abs(camera.orthographicSize - defaultSize);
             float zoomTime = Mathf.Lerp(2.0f, 1.0f, sizeDist / 3.0f);

@@ -1340,7 +1340,7 @@ public class GameGUI : LittleMissBehaviour {
         ToggleZones(true, true, 1f);
         LevelState.Instance.FadeInNoise(UI_FADE_TIME);
         LevelState.Instance.allowSmartCam = true;
-        LevelState.Instance.camController.StartSmartCam(bypassRotAnim: false);
+        LevelState.Instance.camController.StartSmartCam(doubleTap: false);
         if (!LevelState.Instance.HasWonLevel()) {
             LevelState.Instance.starsScore.ToggleMarkers(true, UI_FADE_TIME);
         }

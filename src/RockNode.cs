@@ -370,3 +370,10 @@ public class Obstacle : LittleMissBehaviour
         return transform.TransformPoint(edgeColPoints[1]);
     }
 }
+
+/// <summary>
+/// A rock the player can drag; its Obstacle reads isDragging.
+/// </summary>
+public class RockNode : DragNode
+{
+}

@@ -589,7 +589,7 @@ public static class Util
 	// ================ //
 	// === Colors   === //
 	// ================ //
-	public static Color SetAlpha(Color color, float alpha)
+	public static Color SetAlpha(this Color color, float alpha)
 	{
 		Color newColor = color;
 		newColor.a = alpha;
