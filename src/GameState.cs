@@ -16,7 +16,7 @@ public class GameState : LittleMissBehaviour {
 	const float LEVEL_FADE_TIME = 1f;
 
 	// The level scenes in order, with their chapter and whether they hold a secret flower.
-	static readonly (string scene, int chapter, bool secret)[] LEVELS = {
+	public static readonly (string scene, int chapter, bool secret)[] LEVELS = {
 		("Intro", 0, false),
 		("Level01", 0, false),
 		("Level02", 0, true),

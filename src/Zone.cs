@@ -1,16 +1,16 @@
 using UnityEngine;
-using System;
-using System.Collections.Generic;
+using System.Collections;
 
 /// <summary>
-/// A planting surface: the player drags a seed from it past its surface line to plant a tree.
+/// A planting surface: the zone's object sits on its surface line, its collider holds the soil
+/// below it, and it grows trees along its up direction. A seed is used for each tree planted and
+/// given back when that tree is gone.
 /// </summary>
 public class Zone : LittleMissBehaviour {
 
-	const string TREE_ISSUE = "Filled by the tree issue (planting, growth, pruning, flowers).";
-
 	public int id;
 	public bool isGround = true;
+	public int seeds = 1;
 	public int randomSeedOverride = -1;
 	public TreeParms treeParmsOverride;
 	public Obstacle[] obstaclesForTrunkToIgnore;
@@ -18,12 +18,83 @@ public class Zone : LittleMissBehaviour {
 	[HideInInspector] public Seed mySeed;
 	[HideInInspector] public Vector4 surfaceLine;
 	[HideInInspector] public float direction;
+	[HideInInspector] public bool dormant;
 
-	public bool CanPlant(Vector2 pos) { throw new NotImplementedException(TREE_ISSUE); }
-	public bool AvailableSeeds() { throw new NotImplementedException(TREE_ISSUE); }
-	public void IncrementSeeds() { throw new NotImplementedException(TREE_ISSUE); }
-	public void Plant(Tree tree) { throw new NotImplementedException(TREE_ISSUE); }
-	public bool CheckBrokeThroughSurface(Vector3 fingerPos) { throw new NotImplementedException(TREE_ISSUE); }
-	public void MakeDormant(float time) { throw new NotImplementedException("Filled by the hazards issue (pollen wakes dormant zones)."); }
-	public void Toggle(bool value, bool fade = false, float fadeTime = -1f) { throw new NotImplementedException(TREE_ISSUE); }
+	int maxSeeds;
+	Color startColor;
+
+	void Awake() {
+		maxSeeds = seeds;
+		direction = transform.eulerAngles.z;
+
+		// the surface runs along the top edge of the soil's box
+		float halfWidth = (collider2D as BoxCollider2D).size.x * 0.5f;
+		Vector3 start = transform.TransformPoint(new Vector3(-halfWidth, 0, 0));
+		Vector3 end = transform.TransformPoint(new Vector3(halfWidth, 0, 0));
+		surfaceLine = new Vector4(start.x, start.y, end.x, end.y);
+
+		if (spriteRenderer != null) {
+			startColor = spriteRenderer.color;
+		}
+
+		LevelState.Instance.zones.Add(this);
+	}
+
+	void OnDestroy() {
+		if (LevelState.Instance != null) {
+			LevelState.Instance.zones.Remove(this);
+		}
+	}
+
+	/// <summary>
+	/// A touch in the soil of an awake zone starts a seed.
+	/// </summary>
+	public bool CanPlant(Vector2 pos) {
+		return !dormant && gameObject.activeInHierarchy && collider2D.OverlapPoint(pos);
+	}
+
+	public bool AvailableSeeds() {
+		return seeds > 0;
+	}
+
+	public void IncrementSeeds() {
+		seeds = Mathf.Min(seeds + 1, maxSeeds);
+	}
+
+	public void Plant(Tree tree) {
+		seeds = Mathf.Max(seeds - 1, 0);
+	}
+
+	/// <summary>
+	/// The finger has broken through once it is above the surface line.
+	/// </summary>
+	public bool CheckBrokeThroughSurface(Vector3 fingerPos) {
+		Vector2 start = new Vector2(surfaceLine.x, surfaceLine.y);
+		return Vector2.Dot((Vector2)fingerPos - start, transform.up) > 0;
+	}
+
+	/// <summary>
+	/// Puts the zone to sleep: it takes no seed until pollen wakes it.
+	/// </summary>
+	public void MakeDormant(float time) {
+		dormant = true;
+		Toggle(false, true, time);
+	}
+
+	/// <summary>
+	/// Shows or hides the zone, fading over fadeTime when fade is set (half a second by default).
+	/// </summary>
+	public void Toggle(bool value, bool fade = false, float fadeTime = -1f) {
+		if (spriteRenderer == null) {
+			return;
+		}
+
+		Color target = value && !dormant ? startColor : Util.SetAlpha(startColor, 0f);
+		if (fade) {
+			GameState.Instance.ColorTo(spriteRenderer.gameObject, target, fadeTime > 0f ? fadeTime : 0.5f);
+		} else {
+			GameState.Instance.StopColorLerp(spriteRenderer.gameObject);
+			spriteRenderer.color = target;
+		}
+	}
 }

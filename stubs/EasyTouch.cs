@@ -12,8 +12,12 @@ public class Gesture
 	public Vector2 position;
 	public GameObject pickObject;
 	public float twoFingerDistance;
-	/// <summary>The world point under the touch, z units in front of the camera.</summary>
-	public Vector3 GetTouchToWordlPoint(float z) => Camera.main.ScreenToWorldPoint(new Vector3(position.x, position.y, z));
+	/// <summary>The world point under the touch, at depth z.</summary>
+	public Vector3 GetTouchToWordlPoint(float z)
+	{
+		Vector3 p = Camera.main.ScreenToWorldPoint(new Vector3(position.x, position.y, 0));
+		return new Vector3(p.x, p.y, z);
+	}
 }
 
 public class EasyTouch : MonoBehaviour

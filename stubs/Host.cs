@@ -28,9 +28,10 @@ namespace UnityEngine
 		/// <summary>Set by Application.Quit.</summary>
 		public static bool quitRequested;
 
-		/// <summary>Forgets every object, scene and setting, as a new run of the player.</summary>
+		/// <summary>Ends the run's objects, as quitting does, and forgets every scene and setting, as a new run of the player.</summary>
 		public static void Reset()
 		{
+			foreach (GameObject go in objects.ToList()) if (go.transform.parent == null) DestroyNow(go);
 			objects.Clear(); coroutines.Clear(); destroyQueue.Clear(); sceneNames.Clear(); builders.Clear(); exceptions.Clear();
 			pendingScene = null; building = false; quitRequested = false; hovered = pressed = null;
 			SceneManager.active = new Scene("", -1);

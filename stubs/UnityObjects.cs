@@ -431,7 +431,7 @@ namespace UnityEngine
 			}
 			if (t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t) && !(t.Namespace ?? "").StartsWith("System"))
 			{
-				object n = Activator.CreateInstance(t, true);
+				object n = New(t);
 				CopyFields(v, n, map, depth + 1);
 				return n;
 			}
@@ -450,8 +450,12 @@ namespace UnityEngine
 				else if (t.IsArray) f.SetValue(o, Array.CreateInstance(t.GetElementType(), 0));
 				else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(o, Activator.CreateInstance(t));
 				else if (t.IsClass && !typeof(Object).IsAssignableFrom(t) && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t))
-					f.SetValue(o, Activator.CreateInstance(t, true));
+					f.SetValue(o, New(t));
 			}
 		}
+
+		// Unity's serializer makes a [Serializable] object even without a parameterless constructor.
+		static object New(Type t) => t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+			? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
 	}
 }

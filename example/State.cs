@@ -1,0 +1,43 @@
+// What the `state` command prints: one fact a line.
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class State
+{
+	public static void Print(TextWriter o)
+	{
+		GameState game = GameState.Instance;
+		LevelState level = LevelState.Instance;
+		o.WriteLine($"scene: {Util.LoadedLevelName()}");
+		o.WriteLine($"level: index {game.levelIndex}, chapter {game.chapterIndex}");
+		o.WriteLine($"time: {Time.time:F2}");
+		foreach (Zone zone in level.zones)
+			o.WriteLine($"zone {zone.id}: surface ({zone.surfaceLine.x:F2}, {zone.surfaceLine.y:F2})-({zone.surfaceLine.z:F2}, {zone.surfaceLine.w:F2}), seeds {zone.seeds}, dormant {zone.dormant}");
+		foreach (Tree tree in game.trees.Where(t => t != null))
+			o.WriteLine($"tree {tree.id}: planted {tree.IsPlanted()}, growing {tree.currentlyGrowing}, lost {tree.IsTreeLost()}, branches {tree.branches.Count}, bounds {tree.GetFullBounds().min}-{tree.GetFullBounds().max}");
+		if (game.player != null) o.WriteLine($"score: {game.player.fruitScore} of {level.goalFruitScore}");
+		o.WriteLine($"won: {level.HasWonLevel()}, lost: {level.lostLevel}");
+		o.WriteLine($"menu: {GameGUI.Instance.isInMenu}, camera mode: {GameGUI.Instance.cameraMode}, paused: {Time.timeScale == 0}");
+		foreach (Text text in Object.FindObjectsOfType<Text>().Where(t => t.enabled && t.text != "" && Alpha(t) > 0))
+			o.WriteLine($"text {text.name}: \"{text.text}\" (alpha {Alpha(text):F2})");
+		Camera cam = Camera.main;
+		o.WriteLine($"camera: {cam.transform.position}, size {cam.orthographicSize:F2}, fade {iTween.cameraFade:F2}");
+		AudioSource music = Music.Instance.audio;
+		o.WriteLine($"music: {(music.clip ? music.clip.name : "none")}, volume {music.volume:F2}, playing {music.isPlaying}");
+		o.WriteLine("saved: " + string.Join(" ", GameState.LEVELS.Select((l, i) => l.scene + "=" + game.saveData.levelStates[i])));
+	}
+
+	/// <summary>The alpha an element shows with, through the canvas groups above it.</summary>
+	public static float Alpha(Component c)
+	{
+		float alpha = 1;
+		for (Transform t = c.transform; t != null; t = t.parent)
+		{
+			CanvasGroup g = t.GetComponent<CanvasGroup>();
+			if (g != null) alpha *= g.alpha;
+		}
+		return alpha;
+	}
+}
