@@ -62,7 +62,7 @@ public static class Assets
 	static BranchParms Branches(int maxDepth)
 	{
 		BranchParms p = ScriptableObject.CreateInstance<BranchParms>();
-		p.heliotropism = 2f;
+		p.heliotropism = 3f;
 		p.branchAngles = AnimationCurve.Linear(0, 30, maxDepth, 40);
 		p.chanceSkipBranch = AnimationCurve.Linear(0, 0, maxDepth, 0.3f);
 		p.chanceContinueTrunk = AnimationCurve.Linear(0, 0.5f, maxDepth, 0.2f);
@@ -78,7 +78,7 @@ public static class Assets
 		p.branchBreakClips = new[] { new AudioClip("break", 0.5f) };
 		p.pollenClips = new[] { new AudioClip("pollen", 0.5f) };
 		p.branchDepths = new BranchDepthParms[maxDepth + 1];
-		for (int d = 0; d <= maxDepth; d++) p.branchDepths[d] = new BranchDepthParms { growthTime = 1f, thickenTime = 2f };
+		for (int d = 0; d <= maxDepth; d++) p.branchDepths[d] = new BranchDepthParms();
 		return p;
 	}
 

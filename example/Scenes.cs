@@ -82,6 +82,7 @@ public static class Scenes
 		var gui = new GameObject("GameGUI").AddComponent<GameGUI>();
 		gui.gameObject.AddComponent<AudioSource>();
 		gui.treenglishEffectPrefab = Assets.Prefab<ParticleSystem>("TreenglishEffect");
+		gui.swipeIconPrefab = Assets.Prefab<SpriteRenderer>("SwipeIcon").gameObject;
 		Assets.Child<Transform>(gui.treenglishEffectPrefab, "WindZone");
 		Placeholders.Fill(gui);
 

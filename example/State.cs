@@ -16,7 +16,9 @@ public static class State
 		foreach (Zone zone in level.zones)
 			o.WriteLine($"zone {zone.id}: surface ({zone.surfaceLine.x:F2}, {zone.surfaceLine.y:F2})-({zone.surfaceLine.z:F2}, {zone.surfaceLine.w:F2}), seeds {zone.seeds}, dormant {zone.dormant}");
 		foreach (Tree tree in game.trees.Where(t => t != null))
-			o.WriteLine($"tree {tree.id}: planted {tree.IsPlanted()}, growing {tree.currentlyGrowing}, lost {tree.IsTreeLost()}, branches {tree.branches.Count}, bounds {tree.GetFullBounds().min}-{tree.GetFullBounds().max}");
+			o.WriteLine($"tree {tree.id}: planted {tree.IsPlanted()}, growing {tree.currentlyGrowing}, lost {tree.IsTreeLost()}, branches {tree.branches.Count}, stumps {tree.branches.Values.Count(b => b.IsStump())}, deepest {tree.currMaxDepth}, flowers {tree.currentFruitTotal}, bounds {tree.GetFullBounds().min}-{tree.GetFullBounds().max}");
+		if (level.starsScore != null)
+			o.WriteLine("stars: petals fed " + string.Join(" ", level.starsScore.GetComponentsInChildren<Star>(true).Select(s => s.petalsFed)));
 		if (game.player != null) o.WriteLine($"score: {game.player.fruitScore} of {level.goalFruitScore}");
 		o.WriteLine($"won: {level.HasWonLevel()}, lost: {level.lostLevel}");
 		o.WriteLine($"menu: {GameGUI.Instance.isInMenu}, camera mode: {GameGUI.Instance.cameraMode}, paused: {Time.timeScale == 0}");

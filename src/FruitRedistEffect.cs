@@ -1,10 +1,19 @@
 using UnityEngine;
-using System;
+using System.Collections;
 
 /// <summary>
-/// Pooled effect that carries a lost flower's worth to another flower.
+/// Pooled effect that flies from a lost flower to the flower that takes its place, then goes back
+/// to its pool.
 /// </summary>
 public class FruitRedistEffect : LittleMissBehaviour {
 
-	public void Setup(Fruit targetFruit, float time) { throw new NotImplementedException("Filled by the tree issue (planting, growth, pruning, flowers)."); }
+	public void Setup(Fruit targetFruit, float time) {
+		StartCoroutine(Fly(targetFruit, time));
+	}
+
+	IEnumerator Fly(Fruit targetFruit, float time) {
+		LeanTween.move(gameObject, targetFruit.transform.position, time).setEase(LeanTweenType.easeInOutSine);
+		yield return new WaitForSeconds(time);
+		this.Recycle();
+	}
 }

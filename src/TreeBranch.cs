@@ -1,15 +1,31 @@
 using UnityEngine;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 
 /// <summary>
-/// One branch of a tree, the component of the tree's branch prefab: it grows, splits into
-/// children, flowers, can be pruned and decays.
+/// One branch of a tree, the component of the tree's branch prefab. A branch is a tapered quad
+/// mesh that lengthens and thickens over its depth's times, bends toward the light, splits at its
+/// end into children nested under it, flowers from the tree's energy, can be pruned to a stump and
+/// decays back to its pool.
 /// </summary>
 public class TreeBranch : LittleMissBehaviour {
 
-	const string TREE_ISSUE = "Filled by the tree issue (planting, growth, pruning, flowers).";
 	const string HAZARDS_ISSUE = "Filled by the hazards issue (bad nodes, obstacles, god rays, attraction, pings, pollen).";
+
+	// children ids are parent.id * MAX_CHILDREN + 1.. when the tree uses ordered ids
+	const int MAX_CHILDREN = 4;
+	const int ROUND_ROBIN_SIZE = 4;
+	const float START_LENGTH = 0.02f;
+	const float MAX_MANUAL_LENGTH = 0.5f;
+	const float TIP_TAPER = 0.6f;
+	// energy a growing or leafy tip collects each second, and what a flower costs
+	const float TIP_ENERGY = 0.03f;
+	const float FRUIT_ENERGY = 1f;
+	// how far the treenglish swipe may bend the trunk, in degrees
+	const float MAX_SWIPE_ANGLE = 20f;
+	const float PRUNE_FALL_DIST = 3f;
+	const float CLEAN_SHAVE_LENGTH = 0.1f;
 
 	public Transform containerTransform;
 
@@ -27,38 +43,532 @@ public class TreeBranch : LittleMissBehaviour {
 	[HideInInspector] public bool recycled;
 	[HideInInspector] public Collider2D windVolume;
 
-	public void Setup(bool _isTrunk, Tree _tree, int _depth, TreeBranch _parent, float _angle, bool _isMiniBranch, bool _canSplit, float _delay, bool _isContinuation) { throw new NotImplementedException(TREE_ISSUE); }
+	TreeBranch parent;
+	bool isMiniBranch;
+	bool canSplit;
+	bool isContinuation;
+	bool hasSplit;
+	bool manualGrow;
+	bool isStump;
+	bool won;
+	bool decaying;
 
-	// growth
-	public void ManualGrow() { throw new NotImplementedException(TREE_ISSUE); }
-	public void Swipe(Vector2 swipePower, float swipeTime) { throw new NotImplementedException(TREE_ISSUE); }
-	public void Stop() { throw new NotImplementedException(TREE_ISSUE); }
-	public bool CanGrow() { throw new NotImplementedException(TREE_ISSUE); }
-	public bool IsDead() { throw new NotImplementedException(TREE_ISSUE); }
-	public bool IsRoundRobinTurn(int index = -1, int size = -1) { throw new NotImplementedException(TREE_ISSUE); }
+	float length;
+	float width;
+	float targetLength;
+	float targetWidth;
+	float growthTime;
+	float thickenTime;
+	float splitRatio;
+	float startDelay;
+	float relativeAngle;
 
-	// geometry
-	public Vector3 GetStartPos() { throw new NotImplementedException(TREE_ISSUE); }
-	public Vector3 GetEndPos(bool reflect = false) { throw new NotImplementedException(TREE_ISSUE); }
-	public Vector3 GetMidPos(bool reflect = false) { throw new NotImplementedException(TREE_ISSUE); }
-	public bool IntersectsLine(Vector2 start, Vector2 end, ref Vector2 intersection) { throw new NotImplementedException(TREE_ISSUE); }
-	public float GetArea() { throw new NotImplementedException(TREE_ISSUE); }
-	public bool IsRight() { throw new NotImplementedException(TREE_ISSUE); }
-	public bool IsSolo() { throw new NotImplementedException(TREE_ISSUE); }
-	public bool IsStump() { throw new NotImplementedException(TREE_ISSUE); }
-	public bool IsCleanShaven() { throw new NotImplementedException(TREE_ISSUE); }
-	public bool IsOnMinibranch() { throw new NotImplementedException(TREE_ISSUE); }
+	float swipeAngle;
+	float swipeTime;
+	float swipeTimer;
 
-	// pruning, flowers, win and decay
-	public bool CanPrune() { throw new NotImplementedException(TREE_ISSUE); }
-	public void Prune(PlayerSwipe swipe, Vector2 prunePosition, Vector2 pruneVector) { throw new NotImplementedException(TREE_ISSUE); }
-	public int GetPotentialFruit() { throw new NotImplementedException(TREE_ISSUE); }
-	public bool CanStillSpawnFruit(bool bonusFromGrowth) { throw new NotImplementedException(TREE_ISSUE); }
-	public void OnWin() { throw new NotImplementedException(TREE_ISSUE); }
-	public void Decay(float time) { throw new NotImplementedException(TREE_ISSUE); }
-	public void RecycleMe() { throw new NotImplementedException(TREE_ISSUE); }
+	Mesh mesh;
 
-	// hazards
+	void Awake() {
+		if (containerTransform == null) {
+			containerTransform = transform;
+		}
+	}
+
+	void OnEnable() {
+		tree = null;
+		parent = null;
+		directChildren.Clear();
+		myFruit.Clear();
+		prunedOff = infected = fullyInfected = currentlyGrowing = boosted = recycled = false;
+		hasSplit = manualGrow = isStump = won = decaying = false;
+		length = width = 0f;
+		swipeTimer = swipeTime = 0f;
+		transform.localScale = Vector3.one;
+	}
+
+	/// <summary>
+	/// Starts the branch: the trunk keeps the rotation it was spawned with (angle -1), the others
+	/// are nested at their parent's end, turned by angle from it, and start growing after delay.
+	/// </summary>
+	public void Setup(bool _isTrunk, Tree _tree, int _depth, TreeBranch _parent, float _angle, bool _isMiniBranch, bool _canSplit, float _delay, bool _isContinuation) {
+		isTrunk = _isTrunk;
+		tree = _tree;
+		depth = _depth;
+		parent = _parent;
+		isMiniBranch = _isMiniBranch;
+		canSplit = _canSplit;
+		startDelay = _delay;
+		isContinuation = _isContinuation;
+
+		BranchParms parms = tree.GetBranchParms();
+		id = parent == null ? 0 : (parms.useOrderedIDs ? parent.id * MAX_CHILDREN + parent.directChildren.Count + 1 : tree.nextOpenBranchID++);
+		tree.SetRandomSeed(this);
+
+		if (parent == null) {
+			transform.parent = tree.transform;
+		} else {
+			transform.parent = parent.containerTransform;
+			transform.localPosition = new Vector3(0f, parent.length, 0f);
+			transform.localRotation = Quaternion.Euler(0f, 0f, _angle);
+			relativeAngle = _angle;
+			parent.directChildren.Add(this);
+		}
+
+		float lengthVariance = 1f + UnityEngine.Random.Range(-parms.lengthVariance, parms.lengthVariance);
+		float widthVariance = 1f + UnityEngine.Random.Range(-parms.widthVariance, parms.widthVariance);
+		targetLength = parms.branchLengths.Evaluate(depth) * lengthVariance;
+		targetWidth = parms.branchWidths.Evaluate(depth) * widthVariance;
+
+		BranchDepthParms depthParms = parms.branchDepths[Mathf.Min(depth, parms.branchDepths.Length - 1)];
+		growthTime = depthParms.growthTime * (1f + UnityEngine.Random.Range(-parms.branchLengthenTimeVariance, parms.branchLengthenTimeVariance) * 0.5f);
+		thickenTime = depthParms.thickenTime;
+		splitRatio = Mathf.Clamp01(parms.branchSplitTimeRatio + UnityEngine.Random.Range(-parms.branchSplitTimeVariance, parms.branchSplitTimeVariance) * 0.25f);
+
+		length = START_LENGTH;
+		width = targetWidth * parms.startThicknessRatio;
+		currentlyGrowing = true;
+
+		tree.branches[id] = this;
+		tree.currMaxDepth = Mathf.Max(tree.currMaxDepth, depth);
+
+		if (mesh == null) {
+			mesh = meshFilter.mesh;
+			Tree.meshesToCleanup.Add(mesh);
+		}
+		BuildMesh();
+	}
+
+	void Update() {
+		if (tree == null || decaying) {
+			return;
+		}
+
+		if (startDelay > 0f) {
+			startDelay -= Time.deltaTime;
+			return;
+		}
+
+		if (manualGrow && !tree.IsPlanted()) {
+			FollowFinger();
+		} else if (!prunedOff && !isStump && !tree.paused) {
+			Grow();
+		}
+
+		UpdateSwipe();
+		BuildMesh();
+	}
+
+	#region growth
+
+	/// <summary>
+	/// While the seed is dragged the trunk follows the finger out of the ground; it grows on its
+	/// own once the tree is planted.
+	/// </summary>
+	public void ManualGrow() {
+		manualGrow = true;
+	}
+
+	void FollowFinger() {
+		float dist = Vector2.Dot(tree.seed.fingerPos - transform.position, transform.up);
+		length = Mathf.Clamp(dist, START_LENGTH, MAX_MANUAL_LENGTH);
+	}
+
+	void Grow() {
+		BranchParms parms = tree.GetBranchParms();
+		float rate = tree.growthRateFactorOverride > 0f ? tree.growthRateFactorOverride : 1f;
+		float dt = Time.deltaTime * rate;
+
+		if (currentlyGrowing) {
+			length = Mathf.MoveTowards(length, targetLength, targetLength / growthTime * dt);
+			width = Mathf.MoveTowards(width, targetWidth, targetWidth / thickenTime * dt);
+			Bend(parms, dt);
+
+			if (!hasSplit && length >= targetLength * splitRatio) {
+				Split(parms);
+			}
+			if (length >= targetLength && width >= targetWidth) {
+				currentlyGrowing = false;
+			}
+		} else if (won) {
+			// after the win the branches fill out toward their full size
+			length = Mathf.MoveTowards(length, parms.maxLength.Evaluate(depth), parms.extraGrowthMaxRate.Evaluate(depth) * dt);
+			width = Mathf.MoveTowards(width, parms.maxWidth.Evaluate(depth), parms.extraThickenMaxRate.Evaluate(depth) * dt);
+		}
+
+		foreach (TreeBranch child in directChildren) {
+			child.transform.localPosition = new Vector3(0f, length, 0f);
+		}
+
+		if (IsTip()) {
+			CollectEnergy(dt);
+			TryFlower();
+		}
+	}
+
+	/// <summary>
+	/// Turns the growing branch toward the light by the tree's heliotropism, degrees a second,
+	/// keeping within maxAngleRelativeToParent of its parent.
+	/// </summary>
+	void Bend(BranchParms parms, float dt) {
+		if (isTrunk && (manualGrow || swipeTimer < swipeTime)) {
+			return;
+		}
+
+		float toLight = Mathf.DeltaAngle(transform.eulerAngles.z, 0f);
+		float turn = Mathf.Clamp(toLight, -1f, 1f) * tree.GetHeliotropism() * dt;
+		if (parent == null) {
+			transform.rotation = Quaternion.Euler(0f, 0f, transform.eulerAngles.z + turn);
+		} else {
+			relativeAngle = Mathf.Clamp(relativeAngle + turn, -parms.maxAngleRelativeToParent, parms.maxAngleRelativeToParent);
+			transform.localRotation = Quaternion.Euler(0f, 0f, relativeAngle);
+		}
+	}
+
+	/// <summary>
+	/// Splits into children: as many as branchesPerDepth says (two otherwise), each turned by
+	/// branchAngles plus angleRandom from this branch, alternating sides, at most
+	/// maxAngleRelativeToParent from it and minAngleRelativeToSister from each other; a child is
+	/// skipped by chanceSkipBranch, and chanceContinueTrunk adds one straight on.
+	/// </summary>
+	void Split(BranchParms parms) {
+		hasSplit = true;
+		if (!canSplit || depth >= tree.maxDepth || !tree.CanBranch()) {
+			return;
+		}
+
+		tree.SetRandomSeed(this, 1);
+		int count = parms.enableBranchesPerDepth ? Mathf.RoundToInt(parms.branchesPerDepth.Evaluate(depth)) : 2;
+		List<float> angles = new List<float>();
+		if (UnityEngine.Random.value < parms.chanceContinueTrunk.Evaluate(depth)) {
+			angles.Add(UnityEngine.Random.Range(-parms.angleRandom, parms.angleRandom));
+		}
+
+		float side = Util.RandomSign();
+		for (int i = 0; i < count; i++) {
+			float angle = side * (parms.branchAngles.Evaluate(depth) + UnityEngine.Random.Range(-parms.angleRandom, parms.angleRandom));
+			angle = Mathf.Clamp(angle, -parms.maxAngleRelativeToParent, parms.maxAngleRelativeToParent);
+			side = -side;
+			if (UnityEngine.Random.value < parms.chanceSkipBranch.Evaluate(depth)) {
+				continue;
+			}
+			if (angles.Exists(a => Mathf.Abs(Mathf.DeltaAngle(a, angle)) < parms.minAngleRelativeToSister)) {
+				continue;
+			}
+			angles.Add(angle);
+		}
+
+		foreach (float angle in angles) {
+			if (directChildren.Count >= MAX_CHILDREN || !tree.CanBranch()) {
+				break;
+			}
+			TreeBranch child = tree.GetTreeBranch(tree.parms.branchPrefab.Spawn(transform.position, transform.rotation).gameObject);
+			child.Setup(false, tree, depth + 1, this, angle, isMiniBranch, true, 0f, angles.Count == 1);
+		}
+	}
+
+	/// <summary>
+	/// The treenglish swipe bends the trunk sideways against the swipe over swipeTime.
+	/// </summary>
+	public void Swipe(Vector2 swipePower, float _swipeTime) {
+		swipeAngle = Mathf.Clamp(-swipePower.x * MAX_SWIPE_ANGLE / 8f, -MAX_SWIPE_ANGLE, MAX_SWIPE_ANGLE);
+		swipeTime = Mathf.Max(_swipeTime, 0.01f);
+		swipeTimer = 0f;
+	}
+
+	void UpdateSwipe() {
+		if (swipeTimer >= swipeTime) {
+			return;
+		}
+		float step = Mathf.Min(Time.deltaTime, swipeTime - swipeTimer);
+		swipeTimer += step;
+		transform.rotation = Quaternion.Euler(0f, 0f, transform.eulerAngles.z + swipeAngle * step / swipeTime);
+	}
+
+	public void Stop() {
+		currentlyGrowing = false;
+		hasSplit = true;
+	}
+
+	/// <summary>
+	/// A branch can still grow while it lengthens, waits to start or has yet to split.
+	/// </summary>
+	public bool CanGrow() {
+		if (IsDead() || isStump) {
+			return false;
+		}
+		return currentlyGrowing || startDelay > 0f || (!hasSplit && canSplit && depth < tree.maxDepth);
+	}
+
+	public bool IsDead() {
+		return prunedOff || fullyInfected || recycled || decaying;
+	}
+
+	/// <summary>
+	/// Spreads per-branch work over frames: true on one frame in size (ROUND_ROBIN_SIZE by
+	/// default), the frame given by index, or this branch's own turn.
+	/// </summary>
+	public bool IsRoundRobinTurn(int index = -1, int size = -1) {
+		if (size <= 0) {
+			size = ROUND_ROBIN_SIZE;
+		}
+		int turn = index >= 0 ? index % size : Time.frameCount % size;
+		return id % size == turn;
+	}
+
+	#endregion
+
+	#region geometry
+
+	public Vector3 GetStartPos() {
+		return transform.position;
+	}
+
+	public Vector3 GetEndPos(bool reflect = false) {
+		return transform.position + transform.up * length;
+	}
+
+	public Vector3 GetMidPos(bool reflect = false) {
+		return transform.position + transform.up * (length * 0.5f);
+	}
+
+	public bool IntersectsLine(Vector2 start, Vector2 end, ref Vector2 intersection) {
+		return Util.LineIntersection(GetStartPos(), GetEndPos(), start, end, ref intersection);
+	}
+
+	public float GetArea() {
+		return length * width * (1f + TIP_TAPER) * 0.5f;
+	}
+
+	public bool IsRight() {
+		return relativeAngle < 0f;
+	}
+
+	public bool IsSolo() {
+		return isContinuation;
+	}
+
+	public bool IsStump() {
+		return isStump;
+	}
+
+	/// <summary>
+	/// The trunk, or a stump cut close to its base.
+	/// </summary>
+	public bool IsCleanShaven() {
+		return isTrunk || (isStump && length <= CLEAN_SHAVE_LENGTH);
+	}
+
+	public bool IsOnMinibranch() {
+		return isMiniBranch;
+	}
+
+	bool IsTip() {
+		return directChildren.Count == 0 && !IsDead() && !isStump;
+	}
+
+	void BuildMesh() {
+		if (mesh == null) {
+			return;
+		}
+		float bottom = width * 0.5f;
+		float top = directChildren.Count == 0 ? bottom * TIP_TAPER : bottom;
+		mesh.vertices = new Vector3[] {
+			new Vector3(-bottom, 0f, 0f), new Vector3(bottom, 0f, 0f), new Vector3(top, length, 0f), new Vector3(-top, length, 0f)
+		};
+		mesh.triangles = new int[] { 0, 2, 1, 0, 3, 2 };
+	}
+
+	#endregion
+
+	#region flowers
+
+	void CollectEnergy(float dt) {
+		if (GameState.Instance.IsFirstLevel()) {
+			tree.AddEnergyFirstLevel(TIP_ENERGY * dt, isMiniBranch);
+		} else {
+			tree.AddEnergy(TIP_ENERGY * dt);
+		}
+	}
+
+	/// <summary>
+	/// A tip between the tree's first and last flowering depths, long enough, grows one flower from
+	/// the tree's fruit reserve or its energy.
+	/// </summary>
+	void TryFlower() {
+		FruitParms fruitParms = tree.parms.fruitParms;
+		if (!tree.IsFruitTree() || fruitParms == null || !hasSplit || myFruit.Count > 0 || !CanStillSpawnFruit(false)) {
+			return;
+		}
+		if (depth < fruitParms.minFruitDepth || depth > fruitParms.maxFruitDepth || length < fruitParms.minLengthToSpawnFruit) {
+			return;
+		}
+
+		bool fromReserve = tree.FruitReserveRemove(1);
+		if (!fromReserve) {
+			if (!tree.HasEnergy(FRUIT_ENERGY)) {
+				return;
+			}
+			tree.UseEnergy(FRUIT_ENERGY);
+		}
+
+		Fruit fruit = fruitParms.fruitPrefab.Spawn(GetEndPos(), Quaternion.identity);
+		myFruit.Add(fruit);
+		fruit.Setup(this, length, false, fromReserve);
+
+		if (fromReserve) {
+			// a flower lost to pruning sends its worth to the new one
+			foreach (Fruit lost in GameState.Instance.fruit.ToArray()) {
+				if (lost.RedistEffect(fruit, 1f)) {
+					break;
+				}
+			}
+		}
+	}
+
+	public bool CanStillSpawnFruit(bool bonusFromGrowth) {
+		return !IsDead() && !isStump && tree != null && !tree.isDecaying;
+	}
+
+	/// <summary>
+	/// The flowers this branch and its children hold, or would grow at their tips.
+	/// </summary>
+	public int GetPotentialFruit() {
+		int count = 0;
+		foreach (Fruit fruit in myFruit) {
+			if (!fruit.IsBonus()) {
+				count++;
+			}
+		}
+		foreach (TreeBranch child in directChildren) {
+			count += child.GetPotentialFruit();
+		}
+		return count;
+	}
+
+	public void OnWin() {
+		won = true;
+	}
+
+	#endregion
+
+	#region pruning and decay
+
+	public bool CanPrune() {
+		return !prunedOff && !decaying && tree != null && tree.IsPlanted() && !tree.isDecaying;
+	}
+
+	/// <summary>
+	/// Cuts the branch where the swipe crossed it: what is past the cut falls with its children and
+	/// decays, their flowers fall and their worth goes to the tree's reserve, and a stump stays.
+	/// </summary>
+	public void Prune(PlayerSwipe swipe, Vector2 prunePosition, Vector2 pruneVector) {
+		tree.FruitReserveAddPotential(this);
+
+		foreach (TreeBranch child in directChildren.ToArray()) {
+			child.FallOff(pruneVector);
+		}
+		directChildren.Clear();
+		foreach (Fruit fruit in myFruit.ToArray()) {
+			fruit.Lose(true);
+			fruit.DieAndFallOff();
+		}
+
+		length = Mathf.Clamp(Vector2.Distance(GetStartPos(), prunePosition), START_LENGTH, length);
+		isStump = true;
+		currentlyGrowing = false;
+		hasSplit = true;
+		BuildMesh();
+
+		ParticleSystem effectPrefab = tree.parms.pruneEffectPrefab;
+		if (effectPrefab != null) {
+			effectPrefab.Spawn(prunePosition, Quaternion.identity).Play();
+		}
+		swipe.PlayPruneSound();
+
+		if (!GameState.firstTimePruned) {
+			GameGUI.Instance.TutorialPruneEnd(false);
+		}
+		tree.OnPruned(this);
+	}
+
+	/// <summary>
+	/// Cut off: drops away from the tree and decays with its children.
+	/// </summary>
+	void FallOff(Vector2 pruneVector) {
+		MarkPruned();
+		transform.parent = null;
+		Vector3 fallTo = transform.position + (Vector3)(pruneVector.normalized * 0.5f) + Vector3.down * PRUNE_FALL_DIST;
+		LeanTween.move(gameObject, fallTo, 1f).setEase(LeanTweenType.easeInQuad);
+		Decay(1f);
+	}
+
+	void MarkPruned() {
+		prunedOff = true;
+		tree.branches.Remove(id);
+		foreach (Fruit fruit in myFruit.ToArray()) {
+			fruit.Lose(true);
+			fruit.DieAndFallOff();
+		}
+		myFruit.Clear();
+		foreach (TreeBranch child in directChildren) {
+			child.MarkPruned();
+		}
+	}
+
+	/// <summary>
+	/// Shrinks to nothing over time, its flowers falling, then goes back to the pool with its
+	/// children.
+	/// </summary>
+	public void Decay(float time) {
+		if (decaying) {
+			return;
+		}
+		decaying = true;
+		currentlyGrowing = false;
+		foreach (Fruit fruit in myFruit.ToArray()) {
+			fruit.DieAndFallOff(true);
+		}
+		myFruit.Clear();
+		StartCoroutine(Decay_Internal(time));
+	}
+
+	IEnumerator Decay_Internal(float time) {
+		LeanTween.scale(gameObject, Vector3.zero, time).setEase(LeanTweenType.easeInQuad);
+		yield return new WaitForSeconds(time);
+		if (parent == null || parent.recycled || prunedOff) {
+			RecycleMe();
+		}
+	}
+
+	/// <summary>
+	/// Returns the branch, its children and its flowers to their pools.
+	/// </summary>
+	public void RecycleMe() {
+		if (recycled) {
+			return;
+		}
+
+		foreach (TreeBranch child in directChildren.ToArray()) {
+			child.RecycleMe();
+		}
+		foreach (Fruit fruit in myFruit.ToArray()) {
+			fruit.RecycleMe();
+		}
+
+		if (tree != null && tree.GetTreeBranch(id) == this) {
+			tree.branches.Remove(id);
+		}
+		StopAllCoroutines();
+		LeanTween.cancel(gameObject);
+		recycled = true;
+		this.Recycle();
+	}
+
+	#endregion
+
+	#region hazards
+
 	public bool CanInfect() { throw new NotImplementedException(HAZARDS_ISSUE); }
 	public void Infect() { throw new NotImplementedException(HAZARDS_ISSUE); }
 	public bool IsInGodRay() { throw new NotImplementedException(HAZARDS_ISSUE); }
@@ -81,4 +591,6 @@ public class TreeBranch : LittleMissBehaviour {
 	public void Ping(Vector3 pos) { throw new NotImplementedException(HAZARDS_ISSUE); }
 	public bool HasPollen(Zone targetZone) { throw new NotImplementedException(HAZARDS_ISSUE); }
 	public void ReleasePollen(Zone targetZone) { throw new NotImplementedException(HAZARDS_ISSUE); }
+
+	#endregion
 }

@@ -61,8 +61,11 @@ public class Zone : LittleMissBehaviour {
 		seeds = Mathf.Min(seeds + 1, maxSeeds);
 	}
 
+	/// <summary>
+	/// May go below zero while the older tree that gives its seed back is still decaying.
+	/// </summary>
 	public void Plant(Tree tree) {
-		seeds = Mathf.Max(seeds - 1, 0);
+		seeds--;
 	}
 
 	/// <summary>

@@ -1,0 +1,140 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class TreeTests
+{
+	static string Run(params string[] commands) => LevelFlowTests.Run(commands);
+
+	/// <summary>Starts the level and plants a tree in its zone: a touch in the soil dragged up past the surface.</summary>
+	static Tree Plant(string level = "Level01", float growSeconds = 3)
+	{
+		LevelFlowTests.Start(level);
+		Run("wait 0.5", "touch 0 -3.5", "drag 0 -2", "release", "wait " + growSeconds);
+		return GameState.Instance.trees.Single();
+	}
+
+	static IEnumerable<TreeBranch> Branches(Tree tree) => tree.branches.Values;
+
+	[Fact]
+	public void PlantingGrowsATreeWithBranchesDeeperThanItsTrunk()
+	{
+		Tree tree = Plant();
+		Assert.True(tree.IsPlanted());
+		Assert.True(tree.currMaxDepth >= 2);
+		Assert.Contains(Branches(tree), b => b.depth > tree.trunkBranch.depth);
+		Assert.Equal(0, LevelState.Instance.zones[0].seeds);
+		Assert.Contains("tree 0: planted True, growing True", Run("state"));
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
+	public void ASwipeAcrossABranchPrunesItWithItsChildrenAndLeavesAStump()
+	{
+		Tree tree = Plant();
+		TreeBranch branch = tree.trunkBranch.directChildren.First(b => b.directChildren.Count > 0);
+		var cutOff = new List<TreeBranch>(branch.directChildren);
+		Vector3 mid = branch.GetMidPos(false), across = Vector3.Cross(branch.transform.up, Vector3.forward) * 0.6f;
+		Run($"touch {mid.x - across.x} {mid.y - across.y}", $"drag {mid.x + across.x} {mid.y + across.y}", "release", "wait 0.1");
+
+		Assert.True(branch.IsStump());
+		Assert.True(branch.GetEndPos().y < mid.y + 0.1f);
+		Assert.All(cutOff, c => Assert.True(c.prunedOff));
+		Assert.DoesNotContain(Branches(tree), b => cutOff.Contains(b));
+		Assert.True(GameState.firstTimePruned);
+		Run("wait 2");
+		Assert.All(cutOff, c => Assert.True(c.recycled));
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
+	public void FlowersRaiseTheScoreToTheGoal_WinTheLevel_AndBlowToTheStars()
+	{
+		Tree tree = Plant("Level01", 15);
+		Assert.True(LevelState.Instance.HasWonLevel());
+		Assert.True(GameState.Instance.player.fruitScore >= LevelState.Instance.goalFruitScore);
+		Assert.Equal(tree.currentFruitTotal, GameState.Instance.fruit.Count);
+		Run("button winButton", "wait 3");
+		Assert.True(LevelState.Instance.starsScore.GetComponentsInChildren<Star>().Sum(s => s.petalsFed) > 0);
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
+	public void AReleaseBeforeBreakingThroughLeavesNoTreeAndTheSeedInTheZone()
+	{
+		LevelFlowTests.Start("Level01");
+		Run("wait 0.5", "touch 0 -3.8", "drag 0.5 -3.3", "release", "wait 1");
+		Assert.Empty(GameState.Instance.trees);
+		Assert.Equal(1, LevelState.Instance.zones[0].seeds);
+		Assert.False(GameState.Instance.player.plantedTree);
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
+	public void PlantingWithNoSeedLeftDecaysTheOlderTreeWhichGivesItsSeedBack()
+	{
+		Tree first = Plant("Level01", 2);
+		Run("touch 1 -3.5", "drag 1 -2", "release", "wait 4");
+		Tree second = GameState.Instance.trees.Single();
+		Assert.NotSame(first, second);
+		Assert.True(second.IsPlanted());
+		Assert.Empty(first.branches);
+		Assert.Equal(0, LevelState.Instance.zones[0].seeds);
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
+	public void IntersectsLine_HitsTheBranchOnlyWhereTheSegmentCrossesIt()
+	{
+		TreeBranch trunk = Plant().trunkBranch;
+		Vector2 hit = Vector2.zero;
+		Vector3 mid = trunk.GetMidPos(false);
+		Assert.True(trunk.IntersectsLine(mid + Vector3.left, mid + Vector3.right, ref hit));
+		Assert.InRange(Vector2.Distance(hit, mid), 0, 0.01f);
+		Assert.False(trunk.IntersectsLine(mid + Vector3.right * 0.5f, mid + Vector3.right * 2, ref hit));
+		Vector3 above = trunk.GetEndPos() + Vector3.up * 0.5f;
+		Assert.False(trunk.IntersectsLine(above + Vector3.left, above + Vector3.right, ref hit));
+	}
+
+	[Fact]
+	public void SplitAnglesStayWithinTheirLimits()
+	{
+		LevelFlowTests.Start("Level01");
+		BranchParms parms = Assets.treeParms[0].branchParms;
+		parms.heliotropism = 0;
+		Run("wait 0.5", "touch 0 -3.5", "drag 0 -2", "release", "wait 4");
+		foreach (TreeBranch b in GameState.Instance.trees.Single().branches.Values.Where(b => b.directChildren.Count > 0))
+		{
+			List<float> angles = b.directChildren.Select(c => Mathf.DeltaAngle(b.transform.eulerAngles.z, c.transform.eulerAngles.z)).ToList();
+			Assert.All(angles, a => Assert.InRange(Mathf.Abs(a), 0, parms.maxAngleRelativeToParent + 0.01f));
+			for (int i = 0; i < angles.Count; i++)
+				for (int j = i + 1; j < angles.Count; j++)
+					Assert.True(Mathf.Abs(angles[i] - angles[j]) >= parms.minAngleRelativeToSister - 0.01f);
+		}
+	}
+
+	[Fact]
+	public void NoBranchGoesPastTheMaxDepthOrTheMaxBranches_AndFlowersOnlyGrowBetweenTheirDepths()
+	{
+		Tree tree = Plant("Level01", 20);
+		FruitParms fruit = tree.parms.fruitParms;
+		Assert.True(tree.branches.Count <= tree.maxBranches);
+		Assert.All(Branches(tree), b => Assert.InRange(b.depth, 0, tree.maxDepth));
+		Assert.Contains(Branches(tree), b => b.depth == tree.maxDepth);
+		List<TreeBranch> flowering = Branches(tree).Where(b => b.myFruit.Count > 0).ToList();
+		Assert.NotEmpty(flowering);
+		Assert.All(flowering, b => Assert.InRange(b.depth, fruit.minFruitDepth, fruit.maxFruitDepth));
+	}
+
+	[Fact]
+	public void TheSameLevelGrowsTheSameTreeEveryRun()
+	{
+		string Shape()
+		{
+			Tree tree = Plant("Level02", 4);
+			return string.Join(";", tree.branches.Values.OrderBy(b => b.id).Select(b => b.id + "@" + b.GetEndPos()));
+		}
+		Assert.Equal(Shape(), Shape());
+	}
+}
