@@ -37,6 +37,7 @@ public static class Assets
 			parms.infectionEffectPrefab = Effect("InfectionEffect");
 			parms.fruitRedistEffectPrefab = Prefab<FruitRedistEffect>("FruitRedistEffect");
 			parms.pollenEffectPrefab = Prefab<PollenEffect>("PollenEffect");
+			parms.pollenEffectPrefab.gameObject.AddComponent<SpriteRenderer>().sprite = new Sprite(1, 1);
 			Placeholders.Fill(parms.pollenEffectPrefab);
 			treeParms[i] = parms;
 		}
@@ -56,6 +57,7 @@ public static class Assets
 		Placeholders.Fill(playerSwipe);
 
 		attractPing = Prefab<AttractPing>("AttractPing");
+		attractPing.gameObject.AddComponent<CircleCollider2D>().radius = 1;
 		Placeholders.Fill(attractPing);
 	}
 

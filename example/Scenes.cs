@@ -17,6 +17,19 @@ public static class Scenes
 		["Intro"] = l => { l.goalFruitScore = 3; l.isTutorialPlant = true; l.allowTreenglish = false; },
 		["Level01"] = l => { l.goalFruitScore = 5; l.isTutorialPrune = true; l.tutorialPruneDelay = 4; },
 		["Level02"] = l => { l.goalFruitScore = 6; l.isTutorialTreenglish = true; },
+		["Level04"] = l => { l.wind = new Vector2(10, 0); },
+		["Meta01"] = l => { l.isMeta = true; l.showZones = false; l.allowTreenglish = false; },
+	};
+
+	// The hazards and level objects each level holds, beside its zone.
+	static readonly Dictionary<string, Action<LevelState>> levelObjects = new Dictionary<string, Action<LevelState>>
+	{
+		["Level03"] = l => { Rock(new Vector3(1.2f, -0.5f, 0)); Ledge(new Vector3(-1.5f, 0, 0)); Wire(new Vector3(0, 2.5f, 0)); },
+		["Level04"] = l => { Zone(1, new Vector3(3.5f, l.groundPosY, 0), 2, true); l.windVolumes = new Collider2D[] { WindVolume() }; },
+		["Level05"] = l => BadNode(new Vector3(-1, 0.5f, 0)),
+		["Level06"] = l => GodRay(new Vector3(1, 1, 0)),
+		["Attract00"] = l => { AttractNode(new Vector3(2, 0, 0), false); Assets.Child<SpriteRenderer>(l, "TapIcon").transform.position = new Vector3(2, -0.5f, 0); },
+		["Attract21"] = l => AttractNode(new Vector3(-1.2f, 1, 0), true),
 	};
 
 	public static void Register()
@@ -134,20 +147,120 @@ public static class Scenes
 		LevelState levelState = Common(l => { l.showZones = false; l.allowSmartCam = false; });
 	}
 
-	/// <summary>A level on the ground: one zone to plant in and the goal's stars.</summary>
+	/// <summary>A level on the ground: one zone to plant in, the level's objects and the goal's stars; a meta level has tree nodes instead.</summary>
 	static void GroundLevel(string name)
 	{
 		levelSettings.TryGetValue(name, out Action<LevelState> settings);
 		LevelState level = Common(settings);
 
-		var zone = new GameObject("Zone").AddComponent<Zone>();
-		zone.transform.position = new Vector3(0, level.groundPosY, 0);
-		BoxCollider2D soil = zone.gameObject.AddComponent<BoxCollider2D>();
-		soil.size = new Vector2(6, 2);
-		soil.offset = new Vector2(0, -1);
-		zone.gameObject.AddComponent<SpriteRenderer>().sprite = new Sprite(6, 2);
+		if (level.isMeta) MetaNodes();
+		else Zone(0, new Vector3(0, level.groundPosY, 0), 6, false);
+		if (levelObjects.TryGetValue(name, out Action<LevelState> objects)) objects(level);
 
 		Stars(level.goalFruitScore, GameState.LEVELS[Array.FindIndex(GameState.LEVELS, l => l.scene == name)].secret);
+	}
+
+	static Zone Zone(int id, Vector3 position, float width, bool autoGrowDormant)
+	{
+		var zone = new GameObject("Zone" + id).AddComponent<Zone>();
+		zone.id = id;
+		zone.autoGrow = zone.dormant = autoGrowDormant;
+		zone.transform.position = position;
+		BoxCollider2D soil = zone.gameObject.AddComponent<BoxCollider2D>();
+		soil.size = new Vector2(width, 2);
+		soil.offset = new Vector2(0, -1);
+		zone.gameObject.AddComponent<SpriteRenderer>().sprite = new Sprite(width, 2);
+		return zone;
+	}
+
+	/// <summary>An object with a sprite of that size and a collider of the given kind.</summary>
+	static T Thing<T>(string name, Vector3 position, float size) where T : Component
+	{
+		var go = new GameObject(name);
+		go.transform.position = position;
+		go.AddComponent<SpriteRenderer>().sprite = new Sprite(size, size);
+		go.AddComponent<AudioSource>();
+		return go.AddComponent<T>();
+	}
+
+	/// <summary>A draggable rock that breaks the branches it touches and bends the ones near it.</summary>
+	static void Rock(Vector3 position)
+	{
+		Obstacle rock = Thing<Obstacle>("Rock", position, 1);
+		rock.gameObject.AddComponent<CircleCollider2D>().radius = 0.5f;
+		rock.repelBufferDist = 0.75f;
+		rock.gameObject.AddComponent<RockNode>();
+	}
+
+	/// <summary>A ledge that branches reflect off.</summary>
+	static void Ledge(Vector3 position)
+	{
+		Obstacle ledge = Thing<Obstacle>("Ledge", position, 1);
+		ledge.type = SHAPE.RECT;
+		ledge.reflectOnContact = true;
+		ledge.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(1.5f, 0.3f);
+	}
+
+	/// <summary>A wire across the sky that breaks branches on contact and strongly repels those near it.</summary>
+	static void Wire(Vector3 position)
+	{
+		Obstacle wire = Thing<Obstacle>("Wire", position, 1);
+		wire.type = SHAPE.LINE;
+		wire.strongRepel = true;
+		wire.repelBufferDist = 0.5f;
+		wire.gameObject.AddComponent<EdgeCollider2D>().points = new[] { new Vector2(-1.5f, 0), new Vector2(1.5f, 0) };
+	}
+
+	static Collider2D WindVolume()
+	{
+		var volume = new GameObject("WindVolume").AddComponent<BoxCollider2D>();
+		volume.transform.position = new Vector3(2.5f, 1, 0);
+		volume.size = new Vector2(5, 10);
+		return volume;
+	}
+
+	/// <summary>A pulsing bad node that infects branches, pausing while the level's planet scales in.</summary>
+	static void BadNode(Vector3 position)
+	{
+		BadNode node = Thing<BadNode>("BadNode", position, 1);
+		node.gameObject.AddComponent<CircleCollider2D>().radius = 0.5f;
+		node.spriteOverride = Assets.Child<SpriteRenderer>(node, "Red");
+		node.transitionScript = Thing<LevelTransitionScale>("Planet", new Vector3(0, -3, 0), 8);
+	}
+
+	static void GodRay(Vector3 position)
+	{
+		GodRay ray = Thing<GodRay>("GodRay", position, 1);
+		ray.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(1.2f, 6);
+		Placeholders.Fill(ray);
+	}
+
+	/// <summary>An attract node to drag, pulling the branches in its radius; a saw blade cuts them.</summary>
+	static void AttractNode(Vector3 position, bool sawBlade)
+	{
+		AttractNode node = Thing<AttractNode>(sawBlade ? "SawBlade" : "AttractNode", position, 5);
+		node.gameObject.AddComponent<CircleCollider2D>().radius = 2.5f;
+		node.isSawBlade = sawBlade;
+		node.nubs = new[] { Assets.Child<SpriteRenderer>(node, "Nub0"), Assets.Child<SpriteRenderer>(node, "Nub1") };
+		Placeholders.Fill(node);
+	}
+
+	/// <summary>The meta level's tree nodes: a home node to plant in and one to discover above it.</summary>
+	static void MetaNodes()
+	{
+		new GameObject("Meta").AddComponent<Meta>();
+		for (int i = 0; i < 2; i++)
+		{
+			TreeNode node = Thing<TreeNode>("TreeNode" + i, new Vector3(0, i == 0 ? -2 : 2.5f, 0), 8);
+			node.transform.localScale = Vector3.one * 0.25f;
+			node.gameObject.AddComponent<CircleCollider2D>().radius = 4;
+			node.obstacle = node.gameObject.AddComponent<Obstacle>();
+			node.obstacle.breakOnContact = node.obstacle.shouldAvoid = false;
+			node.meta = true;
+			node.initialHome = i == 0;
+			node.isDraggable = false;
+			Placeholders.Fill(node);
+		}
 	}
 
 	/// <summary>The goal's stars in a row across the sky, and a secret one above them.</summary>

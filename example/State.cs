@@ -16,7 +16,15 @@ public static class State
 		foreach (Zone zone in level.zones)
 			o.WriteLine($"zone {zone.id}: surface ({zone.surfaceLine.x:F2}, {zone.surfaceLine.y:F2})-({zone.surfaceLine.z:F2}, {zone.surfaceLine.w:F2}), seeds {zone.seeds}, dormant {zone.dormant}");
 		foreach (Tree tree in game.trees.Where(t => t != null))
-			o.WriteLine($"tree {tree.id}: planted {tree.IsPlanted()}, growing {tree.currentlyGrowing}, lost {tree.IsTreeLost()}, branches {tree.branches.Count}, stumps {tree.branches.Values.Count(b => b.IsStump())}, deepest {tree.currMaxDepth}, flowers {tree.currentFruitTotal}, bounds {tree.GetFullBounds().min}-{tree.GetFullBounds().max}");
+			o.WriteLine($"tree {tree.id}: planted {tree.IsPlanted()}, growing {tree.currentlyGrowing}, lost {tree.IsTreeLost()}, branches {tree.branches.Count} of {tree.maxBranches}, stumps {tree.branches.Values.Count(b => b.IsStump())}, infected {tree.branches.Values.Count(b => b.infected)}, deepest {tree.currMaxDepth}, flowers {tree.currentFruitTotal}, bounds {tree.GetFullBounds().min}-{tree.GetFullBounds().max}");
+		foreach (Obstacle obstacle in game.obstacles)
+			o.WriteLine($"obstacle {obstacle.name}: {obstacle.transform.position}{(obstacle.GetComponent<RockNode>() is RockNode rock && rock.isDragging ? " dragging" : "")}");
+		foreach (BadNode node in game.badNodes) o.WriteLine($"bad node: {node.transform.position}");
+		foreach (GodRay ray in Object.FindObjectsOfType<GodRay>()) o.WriteLine($"god ray: {ray.transform.position}");
+		foreach (AttractNode node in game.attractNodes) o.WriteLine($"attract node {node.name}: {node.transform.position}{(node.isDragging ? " dragging" : "")}");
+		foreach (TreeNode node in game.treeNodes) o.WriteLine($"tree node {node.name}: {node.transform.position}, discovered {node.discovered}, seeds {node.seeds}");
+		int bonus = game.fruit.Count(f => f.IsBonus());
+		if (bonus > 0) o.WriteLine($"bonus flowers: {bonus}");
 		if (level.starsScore != null)
 			o.WriteLine("stars: petals fed " + string.Join(" ", level.starsScore.GetComponentsInChildren<Star>(true).Select(s => s.petalsFed)));
 		if (game.player != null) o.WriteLine($"score: {game.player.fruitScore} of {level.goalFruitScore}");

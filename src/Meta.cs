@@ -1,9 +1,9 @@
 using UnityEngine;
-using System;
 using System.Collections.Generic;
 
 /// <summary>
-/// A meta level: keeps its tree nodes by id.
+/// A meta level: sets up the level's tree nodes, in the order they were placed, and keeps the
+/// meta ones by id.
 /// </summary>
 public class Meta : LittleMissBehaviour {
 
@@ -12,6 +12,12 @@ public class Meta : LittleMissBehaviour {
 	public static Meta Instance { get; private set; }
 
 	void Awake() {
-		throw new NotImplementedException("Filled by the hazards issue (meta levels).");
+		Instance = this;
+	}
+
+	void Start() {
+		foreach (TreeNode node in FindObjectsOfType<TreeNode>()) {
+			node.Setup();
+		}
 	}
 }

@@ -11,8 +11,6 @@ using System.Collections.Generic;
 /// </summary>
 public class TreeBranch : LittleMissBehaviour {
 
-	const string HAZARDS_ISSUE = "Filled by the hazards issue (bad nodes, obstacles, god rays, attraction, pings, pollen).";
-
 	// children ids are parent.id * MAX_CHILDREN + 1.. when the tree uses ordered ids
 	const int MAX_CHILDREN = 4;
 	const int ROUND_ROBIN_SIZE = 4;
@@ -26,6 +24,18 @@ public class TreeBranch : LittleMissBehaviour {
 	const float MAX_SWIPE_ANGLE = 20f;
 	const float PRUNE_FALL_DIST = 3f;
 	const float CLEAN_SHAVE_LENGTH = 0.1f;
+	// an infected branch is fully infected, and passes it on, after this many seconds
+	const float INFECTION_SPREAD_TIME = 1.5f;
+	static readonly Color32 INFECTED_COLOR = new Color32(200, 0, 0, 255);
+	const float GODRAY_FRUIT_DELAY = 0.5f;
+	// degrees an obstacle or attract node turns a branch each time it acts on it
+	const float AVOID_STEP = 3f;
+	const float STRONG_AVOID_STEP = 9f;
+	const float ATTRACT_STEP = 4f;
+	const float MAX_BENT_ANGLE = 90f;
+	const float SAW_CUT_RATIO = 0.5f;
+	const float POLLEN_WAIT = 1f;
+	const float POLLEN_FLIGHT_TIME = 2f;
 
 	public Transform containerTransform;
 
@@ -68,6 +78,11 @@ public class TreeBranch : LittleMissBehaviour {
 	float swipeTimer;
 
 	Mesh mesh;
+	Color32[] infectedColors = new Color32[4];
+	float infectedTime;
+	GodRay godRay;
+	bool hadGodRayFruit;
+	Obstacle reflectionObstacle;
 
 	void Awake() {
 		if (containerTransform == null) {
@@ -81,10 +96,16 @@ public class TreeBranch : LittleMissBehaviour {
 		directChildren.Clear();
 		myFruit.Clear();
 		prunedOff = infected = fullyInfected = currentlyGrowing = boosted = recycled = false;
-		hasSplit = manualGrow = isStump = won = decaying = false;
+		hasSplit = manualGrow = isStump = won = decaying = hadGodRayFruit = false;
+		godRay = null;
+		reflectionObstacle = null;
+		windVolume = null;
 		length = width = 0f;
-		swipeTimer = swipeTime = 0f;
+		swipeTimer = swipeTime = infectedTime = 0f;
 		transform.localScale = Vector3.one;
+		if (mesh != null) {
+			mesh.colors32 = new Color32[0];
+		}
 	}
 
 	/// <summary>
@@ -155,6 +176,13 @@ public class TreeBranch : LittleMissBehaviour {
 			Grow();
 		}
 
+		if (infected) {
+			UpdateInfection();
+		}
+		if (LevelState.Instance.IsWindVolumes()) {
+			windVolume = Array.Find(LevelState.Instance.windVolumes, v => v.OverlapPoint(GetEndPos()));
+		}
+
 		UpdateSwipe();
 		BuildMesh();
 	}
@@ -211,7 +239,7 @@ public class TreeBranch : LittleMissBehaviour {
 	/// keeping within maxAngleRelativeToParent of its parent.
 	/// </summary>
 	void Bend(BranchParms parms, float dt) {
-		if (isTrunk && (manualGrow || swipeTimer < swipeTime)) {
+		if (IsReflecting() || (isTrunk && (manualGrow || swipeTimer < swipeTime))) {
 			return;
 		}
 
@@ -427,7 +455,7 @@ public class TreeBranch : LittleMissBehaviour {
 	}
 
 	public bool CanStillSpawnFruit(bool bonusFromGrowth) {
-		return !IsDead() && !isStump && tree != null && !tree.isDecaying;
+		return !IsDead() && !isStump && !infected && tree != null && !tree.isDecaying;
 	}
 
 	/// <summary>
@@ -569,28 +597,211 @@ public class TreeBranch : LittleMissBehaviour {
 
 	#region hazards
 
-	public bool CanInfect() { throw new NotImplementedException(HAZARDS_ISSUE); }
-	public void Infect() { throw new NotImplementedException(HAZARDS_ISSUE); }
-	public bool IsInGodRay() { throw new NotImplementedException(HAZARDS_ISSUE); }
-	public bool ShouldCheckInGodRay() { throw new NotImplementedException(HAZARDS_ISSUE); }
-	public void InGodRay(GodRay godRay) { throw new NotImplementedException(HAZARDS_ISSUE); }
-	public void OutOfGodRay() { throw new NotImplementedException(HAZARDS_ISSUE); }
-	public void HighlightGodray() { throw new NotImplementedException(HAZARDS_ISSUE); }
-	public bool CheckForObstacles() { throw new NotImplementedException(HAZARDS_ISSUE); }
-	public bool ShouldAvoid(Obstacle obstacle) { throw new NotImplementedException(HAZARDS_ISSUE); }
-	public void Avoid(Obstacle obstacle, bool strongRepel) { throw new NotImplementedException(HAZARDS_ISSUE); }
-	public void HitObstacle() { throw new NotImplementedException(HAZARDS_ISSUE); }
-	public bool CanReflect() { throw new NotImplementedException(HAZARDS_ISSUE); }
-	public void ReflectOnObstacle(Obstacle obstacle) { throw new NotImplementedException(HAZARDS_ISSUE); }
-	public bool IsReflecting() { throw new NotImplementedException(HAZARDS_ISSUE); }
-	public Obstacle GetReflectionObstacle() { throw new NotImplementedException(HAZARDS_ISSUE); }
-	public void ClearReflectOnObstacle(Obstacle obstacle) { throw new NotImplementedException(HAZARDS_ISSUE); }
-	public bool CanAttract() { throw new NotImplementedException(HAZARDS_ISSUE); }
-	public void Attract(Vector3 pos, float ratio, bool highlight, float strength, bool isSawBlade, float radius) { throw new NotImplementedException(HAZARDS_ISSUE); }
-	public bool CanPing() { throw new NotImplementedException(HAZARDS_ISSUE); }
-	public void Ping(Vector3 pos) { throw new NotImplementedException(HAZARDS_ISSUE); }
-	public bool HasPollen(Zone targetZone) { throw new NotImplementedException(HAZARDS_ISSUE); }
-	public void ReleasePollen(Zone targetZone) { throw new NotImplementedException(HAZARDS_ISSUE); }
+	public bool CanInfect() {
+		return !infected && !IsDead();
+	}
+
+	/// <summary>
+	/// The branch turns red and stops growing, its flowers die, the tree's seed is infected and the
+	/// infection stinger plays over the ducked music; the infection then spreads to the branches
+	/// next to it and finally kills this one.
+	/// </summary>
+	public void Infect() {
+		infected = true;
+		infectedTime = 0f;
+		currentlyGrowing = false;
+		hasSplit = true;
+		Util.SetAllVertexColors(meshFilter, INFECTED_COLOR, ref infectedColors);
+
+		foreach (Fruit fruit in myFruit.ToArray()) {
+			fruit.Lose(true);
+			fruit.DieAndFallOff();
+		}
+
+		if (tree.parms.infectionEffectPrefab != null) {
+			tree.parms.infectionEffectPrefab.Spawn(GetMidPos(), Quaternion.identity).Play();
+		}
+		if (tree.seed != null) {
+			tree.seed.Infect();
+		}
+		if (Music.Instance != null && Music.Instance.infectStinger != null) {
+			Music.Instance.infectStinger.InfectLoopSound();
+		}
+	}
+
+	void UpdateInfection() {
+		infectedTime += Time.deltaTime;
+		if (infectedTime >= INFECTION_SPREAD_TIME && !fullyInfected) {
+			fullyInfected = true;
+			if (parent != null && parent.CanInfect()) {
+				parent.Infect();
+			}
+			foreach (TreeBranch child in directChildren) {
+				if (child.CanInfect()) {
+					child.Infect();
+				}
+			}
+		}
+	}
+
+	public bool IsInGodRay() {
+		return godRay != null;
+	}
+
+	public bool ShouldCheckInGodRay() {
+		return !IsDead() && godRay == null;
+	}
+
+	/// <summary>
+	/// A tip that enters the light grows a bonus flower there, once.
+	/// </summary>
+	public void InGodRay(GodRay _godRay) {
+		godRay = _godRay;
+		FruitParms fruitParms = tree.parms.fruitParms;
+		if (!hadGodRayFruit && IsTip() && tree.IsFruitTree() && depth >= fruitParms.minFruitDepth && depth <= fruitParms.maxFruitDepth) {
+			hadGodRayFruit = true;
+			Fruit fruit = fruitParms.fruitPrefab.Spawn(GetEndPos(), Quaternion.identity);
+			myFruit.Add(fruit);
+			fruit.Setup(this, length, true, false, GODRAY_FRUIT_DELAY);
+		}
+	}
+
+	public void OutOfGodRay() {
+		godRay = null;
+	}
+
+	public void HighlightGodray() {
+		if (godRay != null) {
+			godRay.Highlight();
+		}
+	}
+
+	public bool CheckForObstacles() {
+		return currentlyGrowing && !IsDead();
+	}
+
+	public bool ShouldAvoid(Obstacle obstacle) {
+		return currentlyGrowing && !isTrunk;
+	}
+
+	/// <summary>
+	/// Turns the growing branch away from the obstacle, harder with strongRepel.
+	/// </summary>
+	public void Avoid(Obstacle obstacle, bool strongRepel) {
+		Vector2 away = obstacle.GetAvoidVector(GetEndPos());
+		float step = strongRepel ? STRONG_AVOID_STEP : AVOID_STEP;
+		float turn = Mathf.Clamp(Mathf.DeltaAngle(transform.eulerAngles.z, Util.VectorToAngle(away)), -step, step);
+		float limit = strongRepel ? MAX_BENT_ANGLE : tree.GetBranchParms().maxAngleRelativeToParent;
+		relativeAngle = Mathf.Clamp(relativeAngle + turn, -limit, limit);
+		transform.localRotation = Quaternion.Euler(0f, 0f, relativeAngle);
+	}
+
+	/// <summary>
+	/// Breaks on contact: the branch stops for good, what grew past it falls and its flowers die.
+	/// </summary>
+	public void HitObstacle() {
+		currentlyGrowing = false;
+		hasSplit = true;
+		isStump = true;
+		foreach (TreeBranch child in directChildren.ToArray()) {
+			child.FallOff(Vector2.zero);
+		}
+		directChildren.Clear();
+		foreach (Fruit fruit in myFruit.ToArray()) {
+			fruit.Lose(true);
+			fruit.DieAndFallOff();
+		}
+
+		AudioClip[] clips = tree.GetBranchParms().branchBreakClips;
+		if (audio != null && clips != null && clips.Length > 0) {
+			audio.PlayOneShot(clips[UnityEngine.Random.Range(0, clips.Length)]);
+		}
+	}
+
+	public bool CanReflect() {
+		return currentlyGrowing && !IsDead();
+	}
+
+	/// <summary>
+	/// Mirrors the growing branch off the obstacle's face.
+	/// </summary>
+	public void ReflectOnObstacle(Obstacle obstacle) {
+		if (reflectionObstacle == obstacle) {
+			return;
+		}
+		reflectionObstacle = obstacle;
+		Vector3 reflected = obstacle.GetReflectVector(GetEndPos(), transform.up);
+		transform.rotation = Quaternion.Euler(0f, 0f, Util.VectorToAngle(reflected));
+		relativeAngle = parent == null ? 0f : Mathf.DeltaAngle(parent.transform.eulerAngles.z, transform.eulerAngles.z);
+	}
+
+	public bool IsReflecting() {
+		return reflectionObstacle != null;
+	}
+
+	public Obstacle GetReflectionObstacle() {
+		return reflectionObstacle;
+	}
+
+	public void ClearReflectOnObstacle(Obstacle obstacle) {
+		if (reflectionObstacle == obstacle) {
+			reflectionObstacle = null;
+		}
+	}
+
+	public bool CanAttract() {
+		return currentlyGrowing && !IsDead();
+	}
+
+	/// <summary>
+	/// Pulls the growing branch toward pos, more the nearer it is (ratio) and the stronger the node;
+	/// a saw blade cuts the branch once it comes close.
+	/// </summary>
+	public void Attract(Vector3 pos, float ratio, bool highlight, float strength, bool isSawBlade, float radius) {
+		if (isSawBlade) {
+			if (ratio >= SAW_CUT_RATIO) {
+				HitObstacle();
+			}
+			return;
+		}
+
+		boosted = highlight;
+		float step = ATTRACT_STEP * strength * Mathf.Clamp01(ratio);
+		float turn = Mathf.Clamp(Mathf.DeltaAngle(transform.eulerAngles.z, Util.VectorToAngle(pos - GetStartPos())), -step, step);
+		relativeAngle = Mathf.Clamp(relativeAngle + turn, -MAX_BENT_ANGLE, MAX_BENT_ANGLE);
+		transform.localRotation = Quaternion.Euler(0f, 0f, relativeAngle);
+	}
+
+	public bool CanPing() {
+		return !IsDead();
+	}
+
+	/// <summary>
+	/// A ping reaching the branch wakes its tree.
+	/// </summary>
+	public void Ping(Vector3 pos) {
+		tree.Ping();
+	}
+
+	public bool HasPollen(Zone targetZone) {
+		return myFruit.Count > 0 && tree.pollenCount < Tree.MAX_POLLEN && !IsDead();
+	}
+
+	/// <summary>
+	/// Sends a grain of pollen from this branch's flower to the zone.
+	/// </summary>
+	public void ReleasePollen(Zone targetZone) {
+		tree.pollenCount++;
+		PollenEffect pollen = tree.parms.pollenEffectPrefab.Spawn(GetEndPos(), Quaternion.identity);
+		pollen.Setup(this, targetZone);
+		StartCoroutine(ReleasePollen_Internal(pollen, targetZone));
+	}
+
+	IEnumerator ReleasePollen_Internal(PollenEffect pollen, Zone targetZone) {
+		yield return new WaitForSeconds(POLLEN_WAIT);
+		pollen.transform.parent = null;
+		pollen.Release(targetZone.transform.position, POLLEN_FLIGHT_TIME);
+	}
 
 	#endregion
 }

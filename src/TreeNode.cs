@@ -86,7 +86,6 @@ public class TreeNode : DragNode
             treeParms = treeParmsRandom[i];
         }
 
-        initialHome = true;
         seeds = Random.Range(1, 5);
         textMesh.text = "" + seeds;
 
@@ -296,6 +295,7 @@ public class TreeNode : DragNode
                 }
             }
         }
+        branchesRoundRobinIndex++;
     }
 
     private void Discover()

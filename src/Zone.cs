@@ -8,8 +8,13 @@ using System.Collections;
 /// </summary>
 public class Zone : LittleMissBehaviour {
 
+	const float POLLEN_REACH = 0.5f;
+
 	public int id;
 	public bool isGround = true;
+	// the zone grows its own tree, and grows it again whenever pollen wakes it
+	public bool autoGrow = false;
+	public bool dormant = false;
 	public int seeds = 1;
 	public int randomSeedOverride = -1;
 	public TreeParms treeParmsOverride;
@@ -18,10 +23,10 @@ public class Zone : LittleMissBehaviour {
 	[HideInInspector] public Seed mySeed;
 	[HideInInspector] public Vector4 surfaceLine;
 	[HideInInspector] public float direction;
-	[HideInInspector] public bool dormant;
 
 	int maxSeeds;
 	Color startColor;
+	bool pollenAsked;
 
 	void Awake() {
 		maxSeeds = seeds;
@@ -38,6 +43,47 @@ public class Zone : LittleMissBehaviour {
 		}
 
 		LevelState.Instance.zones.Add(this);
+	}
+
+	void Start() {
+		if (autoGrow && !dormant) {
+			AutoPlant();
+		}
+	}
+
+	/// <summary>
+	/// A dormant zone asks a grown, flowering tree for pollen, and wakes when the pollen reaches it.
+	/// </summary>
+	void Update() {
+		if (!dormant) {
+			return;
+		}
+
+		if (!pollenAsked) {
+			Tree grown = GameState.Instance.trees.Find(t => t != null && t.finishedGrowing && !t.isDecaying && t.currentFruitTotal > 0 && t.GetZone() != this);
+			if (grown != null) {
+				pollenAsked = true;
+				grown.StartCoroutine(grown.ReleasePollen(this));
+			}
+		}
+
+		foreach (PollenEffect pollen in FindObjectsOfType<PollenEffect>()) {
+			if (pollen.myZone == this && Vector2.Distance(pollen.transform.position, transform.position) < POLLEN_REACH) {
+				dormant = false;
+				pollenAsked = false;
+				Toggle(true, true);
+				if (autoGrow) {
+					AutoPlant();
+				}
+				break;
+			}
+		}
+	}
+
+	void AutoPlant() {
+		Vector3 middle = new Vector3((surfaceLine.x + surfaceLine.z) * 0.5f, (surfaceLine.y + surfaceLine.w) * 0.5f, 0f);
+		Seed seed = GameState.Instance.player.seedPrefab.Spawn();
+		seed.Setup(middle, this, null, true);
 	}
 
 	void OnDestroy() {

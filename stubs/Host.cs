@@ -35,7 +35,7 @@ namespace UnityEngine
 			objects.Clear(); coroutines.Clear(); destroyQueue.Clear(); sceneNames.Clear(); builders.Clear(); exceptions.Clear();
 			pendingScene = null; building = false; quitRequested = false; hovered = pressed = null;
 			SceneManager.active = new Scene("", -1);
-			Time.Reset(); Input.Reset(); Screen.width = 768; Screen.height = 1024; Screen.dpi = 132;
+			Time.Reset(); Input.Reset(); Random.InitState(0); Screen.width = 768; Screen.height = 1024; Screen.dpi = 132;
 			PlayerPrefs.Reload();
 		}
 

@@ -5,19 +5,8 @@ using Xunit;
 
 public class LevelFlowTests
 {
-	/// <summary>A new run of the example at that scene, with progress kept in a new folder unless one is given.</summary>
-	public static void Start(string scene, string saveFolder = null)
-	{
-		Application.persistentDataPath = saveFolder ?? Path.Combine(Path.GetTempPath(), "level-test-" + Path.GetRandomFileName());
-		Program.Start(scene);
-	}
-
-	public static string Run(params string[] commands)
-	{
-		var output = new StringWriter();
-		foreach (string c in commands) Program.Execute(c, output);
-		return output.ToString();
-	}
+	static void Start(string scene, string saveFolder = null) => Play.Start(scene, saveFolder);
+	static string Run(params string[] commands) => Play.Run(commands);
 
 	static LEVEL_STATE Saved(string scene) => GameState.Instance.saveData.levelStates[System.Array.FindIndex(GameState.LEVELS, l => l.scene == scene)];
 

@@ -5,12 +5,12 @@ using Xunit;
 
 public class TreeTests
 {
-	static string Run(params string[] commands) => LevelFlowTests.Run(commands);
+	static string Run(params string[] commands) => Play.Run(commands);
 
 	/// <summary>Starts the level and plants a tree in its zone: a touch in the soil dragged up past the surface.</summary>
 	static Tree Plant(string level = "Level01", float growSeconds = 3)
 	{
-		LevelFlowTests.Start(level);
+		Play.Start(level);
 		Run("wait 0.5", "touch 0 -3.5", "drag 0 -2", "release", "wait " + growSeconds);
 		return GameState.Instance.trees.Single();
 	}
@@ -63,7 +63,7 @@ public class TreeTests
 	[Fact]
 	public void AReleaseBeforeBreakingThroughLeavesNoTreeAndTheSeedInTheZone()
 	{
-		LevelFlowTests.Start("Level01");
+		Play.Start("Level01");
 		Run("wait 0.5", "touch 0 -3.8", "drag 0.5 -3.3", "release", "wait 1");
 		Assert.Empty(GameState.Instance.trees);
 		Assert.Equal(1, LevelState.Instance.zones[0].seeds);
@@ -100,7 +100,7 @@ public class TreeTests
 	[Fact]
 	public void SplitAnglesStayWithinTheirLimits()
 	{
-		LevelFlowTests.Start("Level01");
+		Play.Start("Level01");
 		BranchParms parms = Assets.treeParms[0].branchParms;
 		parms.heliotropism = 0;
 		Run("wait 0.5", "touch 0 -3.5", "drag 0 -2", "release", "wait 4");
