@@ -13,6 +13,9 @@ public static class Program
 	const float DRAG_STEP = 0.2f;
 
 	static Vector2[] fingers = new Vector2[2];
+	// The view when the fingers went down: a finger stays on its spot of the screen while the camera moves.
+	static Vector3 touchCamPos;
+	static float touchCamSize;
 
 	public static int Main(string[] args)
 	{
@@ -45,10 +48,10 @@ public static class Program
 		{
 			switch (w[0])
 			{
-				case "touch": Args(w, 2); Finger(0, P(w, 1)); Host.Step(); break;
+				case "touch": Args(w, 2); Touch(); Finger(0, P(w, 1)); Host.Step(); break;
 				case "drag": Args(w, 2); Drag(P(w, 1)); break;
 				case "release": Args(w, 0); EasyTouch.LiftFinger(0); Host.Step(); break;
-				case "touch2": Args(w, 4); Finger(0, P(w, 1)); Finger(1, P(w, 3)); Host.Step(); break;
+				case "touch2": Args(w, 4); Touch(); Finger(0, P(w, 1)); Finger(1, P(w, 3)); Host.Step(); break;
 				case "drag2": Args(w, 4); Drag(P(w, 1), P(w, 3)); break;
 				case "release2": Args(w, 0); EasyTouch.LiftFinger(0); EasyTouch.LiftFinger(1); Host.Step(); break;
 				case "tap": Args(w, 2); Tap(P(w, 1)); break;
@@ -85,10 +88,19 @@ public static class Program
 
 	static Vector2 Screen(Vector2 world) => Camera.main.WorldToScreenPoint(new Vector3(world.x, world.y, 0));
 
+	static void Touch()
+	{
+		touchCamPos = Camera.main.transform.position;
+		touchCamSize = Camera.main.orthographicSize;
+	}
+
+	/// <summary>A finger at that world point of the view the touch began in.</summary>
 	static void Finger(int i, Vector2 world)
 	{
 		fingers[i] = world;
-		EasyTouch.SetFinger(i, Screen(world));
+		float aspect = (float)UnityEngine.Screen.width / UnityEngine.Screen.height;
+		EasyTouch.SetFinger(i, new Vector2(((world.x - touchCamPos.x) / (touchCamSize * aspect) + 1) / 2 * UnityEngine.Screen.width,
+			((world.y - touchCamPos.y) / touchCamSize + 1) / 2 * UnityEngine.Screen.height));
 	}
 
 	/// <summary>Moves the fingers there in steps of at most DRAG_STEP world units, a frame each.</summary>
@@ -106,6 +118,7 @@ public static class Program
 
 	static void Tap(Vector2 world)
 	{
+		Touch();
 		Finger(0, world);
 		Host.Step();
 		EasyTouch.LiftFinger(0);

@@ -2,6 +2,7 @@
 // the level select, registered with the host.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -17,6 +18,7 @@ public static class Scenes
 		["Intro"] = l => { l.goalFruitScore = 3; l.isTutorialPlant = true; l.allowTreenglish = false; },
 		["Level01"] = l => { l.goalFruitScore = 5; l.isTutorialPrune = true; l.tutorialPruneDelay = 4; },
 		["Level02"] = l => { l.goalFruitScore = 6; l.isTutorialTreenglish = true; },
+		["Level06"] = l => { l.forceTutorialZoom = true; },
 		["Level04"] = l => { l.wind = new Vector2(10, 0); },
 		["Meta01"] = l => { l.isMeta = true; l.showZones = false; l.allowTreenglish = false; },
 	};
@@ -24,11 +26,12 @@ public static class Scenes
 	// The hazards and level objects each level holds, beside its zone.
 	static readonly Dictionary<string, Action<LevelState>> levelObjects = new Dictionary<string, Action<LevelState>>
 	{
+		["Level02"] = l => CameraMarkers(),
 		["Level03"] = l => { Rock(new Vector3(1.2f, -0.5f, 0)); Ledge(new Vector3(-1.5f, 0, 0)); Wire(new Vector3(0, 2.5f, 0)); },
 		["Level04"] = l => { Zone(1, new Vector3(3.5f, l.groundPosY, 0), 2, true); l.windVolumes = new Collider2D[] { WindVolume() }; },
 		["Level05"] = l => BadNode(new Vector3(-1, 0.5f, 0)),
 		["Level06"] = l => GodRay(new Vector3(1, 1, 0)),
-		["Attract00"] = l => { AttractNode(new Vector3(2, 0, 0), false); Assets.Child<SpriteRenderer>(l, "TapIcon").transform.position = new Vector3(2, -0.5f, 0); },
+		["Attract00"] = l => { AttractNode(new Vector3(2, 0, 0), false); TapIcon(l); },
 		["Attract21"] = l => AttractNode(new Vector3(-1.2f, 1, 0), true),
 	};
 
@@ -100,6 +103,12 @@ public static class Scenes
 		Placeholders.Fill(gui);
 
 		gui.pulseRect.gameObject.AddComponent<Image>();
+		gui.gestureIcon.gameObject.SetActive(false);
+		gui.gestureGlowIcon.gameObject.SetActive(false);
+
+		// The menu bar runs across the top of the screen, in screen pixels as an overlay canvas has it.
+		gui.menuBar.sizeDelta = new Vector2(UnityEngine.Screen.width, 200);
+		gui.menuBar.position = new Vector3(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height - 100, 0);
 
 		// The groups hold their elements as the scene's canvas would; all but the HUD start hidden.
 		Into(gui.inGameGroup, gui.nextButton, gui.prevButton, gui.cameraButton, gui.menuButton, gui.skipIconGroup);
@@ -142,9 +151,36 @@ public static class Scenes
 
 	static void Wire(Button button, Action handler) => button.onClick.AddListener(() => handler());
 
+	/// <summary>The level select: a planet a chapter, six units apart, with its level buttons in a row across it.</summary>
 	static void LevelSelect()
 	{
-		LevelState levelState = Common(l => { l.showZones = false; l.allowSmartCam = false; });
+		Common(l => { l.showZones = false; l.allowSmartCam = false; });
+		new GameObject("MainGUI").AddComponent<MainGUI>();
+		var planets = new GameObject("ChapterPlanet").AddComponent<ChapterPlanet>();
+		planets.chapters = new Transform[Assets.CHAPTERS];
+		for (int c = 0; c < Assets.CHAPTERS; c++)
+		{
+			planets.chapters[c] = Thing<SpriteRenderer>("Chapter" + c, new Vector3(PLANET_X[c], 0, 0), 4).transform;
+			int[] levels = Enumerable.Range(0, GameState.LEVELS.Length).Where(i => GameState.LEVELS[i].chapter == c).ToArray();
+			for (int k = 0; k < levels.Length; k++)
+				PlanetButton(levels[k], new Vector3(PLANET_X[c] + (k - (levels.Length - 1) / 2f) * 1.2f, 0, 0));
+		}
+	}
+
+	public static readonly float[] PLANET_X = { -12, -6, 0, 6, 12 };
+
+	static void PlanetButton(int level, Vector3 position)
+	{
+		ButtonChapterPlanet button = Thing<ButtonChapterPlanet>("Planet" + level, position, 0.8f);
+		button.gameObject.AddComponent<CircleCollider2D>().radius = 0.4f;
+		button.levelIndex = level;
+		button.highlightColor = new Color(1, 1, 0.6f);
+		button.completedColor = new Color(0.6f, 1, 0.6f);
+		button.transitionColor = new Color(0.2f, 0.2f, 0.2f);
+		button.lockedColor = new Color(0.4f, 0.4f, 0.4f, 0.5f);
+		button.secretColor = new Color(0.4f, 0.6f, 1);
+		Placeholders.Fill(button);
+		button.starSprite.gameObject.SetActive(false);
 	}
 
 	/// <summary>A level on the ground: one zone to plant in, the level's objects and the goal's stars; a meta level has tree nodes instead.</summary>
@@ -158,6 +194,22 @@ public static class Scenes
 		if (levelObjects.TryGetValue(name, out Action<LevelState> objects)) objects(level);
 
 		Stars(level.goalFruitScore, GameState.LEVELS[Array.FindIndex(GameState.LEVELS, l => l.scene == name)].secret);
+	}
+
+	/// <summary>The drag hint's hand, hidden until the hint shows it.</summary>
+	static void TapIcon(LevelState level)
+	{
+		SpriteRenderer icon = Assets.Child<SpriteRenderer>(level, "TapIcon");
+		icon.transform.position = new Vector3(2, -0.5f, 0);
+		icon.color = Color.clear;
+	}
+
+	/// <summary>The camera's intro starts high above the zone and its outro ends wide on the sky; a focus point marks the crown.</summary>
+	static void CameraMarkers()
+	{
+		Thing<CameraStart>("CameraStart", new Vector3(0, 3, 0), 1).transform.localScale = Vector3.one * 2f;
+		Thing<CameraEnd>("CameraEnd", new Vector3(0, 2, 0), 1).transform.localScale = Vector3.one * 5.4f;
+		Thing<CameraFocusPoint>("CameraFocusPoint", new Vector3(0, 1, 0), 1);
 	}
 
 	static Zone Zone(int id, Vector3 position, float width, bool autoGrowDormant)

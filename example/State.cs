@@ -32,11 +32,38 @@ public static class State
 		o.WriteLine($"menu: {GameGUI.Instance.isInMenu}, camera mode: {GameGUI.Instance.cameraMode}, paused: {Time.timeScale == 0}");
 		foreach (Text text in Object.FindObjectsOfType<Text>().Where(t => t.enabled && t.text != "" && Alpha(t) > 0))
 			o.WriteLine($"text {text.name}: \"{text.text}\" (alpha {Alpha(text):F2})");
+		string hints = Hints();
+		if (hints != "") o.WriteLine("hints:" + hints);
+		if (ChapterPlanet.Instance != null)
+		{
+			o.WriteLine($"visible chapter: {ChapterPlanet.Instance.GetVisibleChapter()}");
+			foreach (ButtonChapterPlanet b in Object.FindObjectsOfType<ButtonChapterPlanet>())
+			{
+				SpriteRenderer sr = b.GetComponent<SpriteRenderer>();
+				o.WriteLine($"planet {b.levelIndex + 1}: {game.saveData.levelStates[b.levelIndex]}, color {sr.color}{(b.transform.localScale.x > b.defaultSize + 0.01f ? ", active" : "")}{(b.starSprite.gameObject.activeSelf ? ", star" : "")}");
+			}
+		}
 		Camera cam = Camera.main;
 		o.WriteLine($"camera: {cam.transform.position}, size {cam.orthographicSize:F2}, fade {iTween.cameraFade:F2}");
 		AudioSource music = Music.Instance.audio;
 		o.WriteLine($"music: {(music.clip ? music.clip.name : "none")}, volume {music.volume:F2}, playing {music.isPlaying}");
 		o.WriteLine("saved: " + string.Join(" ", GameState.LEVELS.Select((l, i) => l.scene + "=" + game.saveData.levelStates[i])));
+	}
+
+	/// <summary>The tutorial hints on screen.</summary>
+	static string Hints()
+	{
+		GameGUI gui = GameGUI.Instance;
+		string hints = "";
+		if (gui.gestureIcon.gameObject.activeInHierarchy && gui.gestureIcon.color.a > 0) hints += " plant";
+		GameObject swipe = GameObject.Find("SwipeIcon");
+		if (swipe != null && swipe.GetComponent<SpriteRenderer>().color.a > 0) hints += " prune";
+		GameObject tap = GameObject.Find("TapIcon");
+		if (tap != null && tap.GetComponent<SpriteRenderer>().color.a > 0 && !GameState.firstTimeDragged) hints += " drag";
+		SpriteRenderer treenglish = LevelState.Instance.treenglishTutorialGestureIcon;
+		if (treenglish.enabled && treenglish.color.a > 0 && treenglish.gameObject.activeInHierarchy && LevelState.Instance.treenglishTutorialEffect.isPlaying) hints += " treenglish";
+		if (gui.pinchZoomGroup.gameObject.activeInHierarchy && gui.pinchZoomGroup.alpha > 0) hints += " pinch-zoom";
+		return hints;
 	}
 
 	/// <summary>The alpha an element shows with, through the canvas groups above it.</summary>

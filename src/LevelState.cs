@@ -86,7 +86,7 @@ public class LevelState : LittleMissBehaviour {
 	void Start() {
 		if (GameState.Instance.IsPlayingLevel() && Music.Instance != null) {
 			int chapter = GameState.Instance.chapterIndex;
-			if (Music.Instance.audio.clip != Music.Instance.chapterClips[chapter]) {
+			if (Music.Instance.audio.clip != Music.Instance.chapterClips[chapter] || !Music.Instance.audio.isPlaying) {
 				Music.Instance.PlayMusicForChapter(chapter);
 			}
 		}
@@ -98,6 +98,11 @@ public class LevelState : LittleMissBehaviour {
 	}
 
 	void Update() {
+		if (isCutscene && GameGUI.Instance.ShouldSkipCutscene()) {
+			GameGUI.Instance.ClearSkipCutscene();
+			SkipLevel(GameState.Instance.ShouldDirectBackToMain());
+		}
+
 		Player player = GameState.Instance.player;
 		if (player == null) {
 			return;
@@ -155,6 +160,9 @@ public class LevelState : LittleMissBehaviour {
 		}
 
 		GameState.Instance.UpdateLevelState(false);
+		if (Music.Instance != null) {
+			Music.Instance.infectStinger.WinLevel();
+		}
 	}
 
 	public bool HasWonLevel() {

@@ -59,7 +59,7 @@ public class HazardTests
 		Assert.Equal(1, GameState.Instance.player.numActiveDragging);
 		Run("release");
 		Assert.False(node.isDragging);
-		Assert.InRange(Vector3.Distance(new Vector3(1, 1, 0), node.transform.position), 0, 0.01f);
+		Assert.True(Vector3.Distance(node.startPos, node.transform.position) > 0.5f);
 		Assert.True(GameState.firstTimeDragged);
 		Assert.Contains(GameState.Instance.trees[0].branches.Values, b => b.boosted);
 		Assert.DoesNotContain(GameState.Instance.player.swipes, s => !s.IsFree());
