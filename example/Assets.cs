@@ -7,6 +7,7 @@ public static class Assets
 	public const int CHAPTERS = 5;
 
 	public static TreeParms[] treeParms;
+	public static TreeParms tallTree;
 	public static Tree tree;
 	public static Seed seed;
 	public static PlayerSwipe playerSwipe;
@@ -20,13 +21,23 @@ public static class Assets
 		branch.gameObject.AddComponent<MeshRenderer>();
 		branch.containerTransform = branch.transform;
 
+		// the last chapter's branches bend along a curved mesh
+		TreeBranch curved = Prefab<TreeBranch>("CurvedBranch");
+		curved.gameObject.AddComponent<MeshFilter>();
+		curved.gameObject.AddComponent<MeshRenderer>();
+		curved.containerTransform = curved.transform;
+		CurvedTreeBranch curve = Child<CurvedTreeBranch>(curved, "Curve");
+		curve.gameObject.AddComponent<MeshFilter>();
+		curve.gameObject.AddComponent<MeshRenderer>();
+		curve.thisBranch = curved;
+
 		treeParms = new TreeParms[CHAPTERS];
 		for (int i = 0; i < CHAPTERS; i++)
 		{
 			TreeParms parms = ScriptableObject.CreateInstance<TreeParms>();
 			parms.name = "Chapter" + i;
 			parms.branchParms = Branches(8);
-			parms.branchPrefab = branch;
+			parms.branchPrefab = i == CHAPTERS - 1 ? curved : branch;
 			parms.fruitParms = ScriptableObject.CreateInstance<FruitParms>();
 			parms.fruitParms.fruitPrefab = fruit;
 			parms.fruitParms.minFruitDepth = 4;
@@ -41,6 +52,12 @@ public static class Assets
 			Placeholders.Fill(parms.pollenEffectPrefab);
 			treeParms[i] = parms;
 		}
+
+		// the last level's tree, tall enough to reach the sky
+		tallTree = Object.Instantiate(treeParms[Assets.CHAPTERS - 1]);
+		tallTree.branchParms = Branches(10);
+		tallTree.branchPrefab = branch;
+		tallTree.branchParms.branchLengths = AnimationCurve.Linear(0, 3f, 10, 1.5f);
 
 		tree = Prefab<Tree>("Tree");
 		tree.parms = treeParms[0];
@@ -97,6 +114,7 @@ public static class Assets
 		fruit.stamenBase = Child<SpriteRenderer>(fruit, "StamenBase");
 		fruit.stamenFilaments = new[] { Child<SpriteRenderer>(fruit, "Filament0"), Child<SpriteRenderer>(fruit, "Filament1") };
 		fruit.petalScaleCurve = AnimationCurve.Linear(0, 0, 1, 1);
+		fruit.gameObject.AddComponent<TestFlowerSound>();
 		Placeholders.Fill(fruit);
 		return fruit;
 	}

@@ -26,7 +26,7 @@ public static class Scenes
 	// The hazards and level objects each level holds, beside its zone.
 	static readonly Dictionary<string, Action<LevelState>> levelObjects = new Dictionary<string, Action<LevelState>>
 	{
-		["Level02"] = l => CameraMarkers(),
+		["Level02"] = l => { CameraMarkers(); Lever(); },
 		["Level03"] = l => { Rock(new Vector3(1.2f, -0.5f, 0)); Ledge(new Vector3(-1.5f, 0, 0)); Wire(new Vector3(0, 2.5f, 0)); },
 		["Level04"] = l => { Zone(1, new Vector3(3.5f, l.groundPosY, 0), 2, true); l.windVolumes = new Collider2D[] { WindVolume() }; },
 		["Level05"] = l => BadNode(new Vector3(-1, 0.5f, 0)),
@@ -43,6 +43,15 @@ public static class Scenes
 			string name = level.scene;
 			Host.RegisterScene(name, () => GroundLevel(name));
 		}
+		Host.RegisterScene("CivEnding", CivEnding);
+		Host.RegisterScene("Teaser", Teaser);
+		Host.RegisterScene("Trailer", Trailer);
+		Host.RegisterScene("Trailer_TimeLapse", TrailerTimeLapse);
+		Host.RegisterScene("Trailer_TimeLapseIntro", TrailerTimeLapseIntro);
+		Host.RegisterScene("Cutscene20_Demo", Cutscene20Demo);
+		Host.RegisterScene("PromoGIF", PromoGIF);
+		Host.RegisterScene("Splines", Splines);
+		Host.RegisterScene("ScreenshotMovie", ScreenshotMovie);
 	}
 
 	/// <summary>GameState and Music, made with the first scene and kept across the others.</summary>
@@ -69,10 +78,12 @@ public static class Scenes
 	static LevelState Common(Action<LevelState> settings)
 	{
 		Persistent();
+		Assets.tree.onPruned.targets.Clear();
 		var levelState = new GameObject("LevelState").AddComponent<LevelState>();
 		levelState.gameObject.AddComponent<AudioSource>();
 		settings?.Invoke(levelState);
 		Placeholders.Fill(levelState);
+		levelState.noise.gameObject.AddComponent<ScaleWithCamera>();
 
 		var cam = new GameObject("Main Camera") { tag = "MainCamera" };
 		cam.transform.position = new Vector3(0, 0, CameraController.DEFAULT_Z);
@@ -160,7 +171,10 @@ public static class Scenes
 		planets.chapters = new Transform[Assets.CHAPTERS];
 		for (int c = 0; c < Assets.CHAPTERS; c++)
 		{
-			planets.chapters[c] = Thing<SpriteRenderer>("Chapter" + c, new Vector3(PLANET_X[c], 0, 0), 4).transform;
+			Rotator planet = Thing<Rotator>("Chapter" + c, new Vector3(PLANET_X[c], 0, 0), 4);
+			planet.axis = Vector3.forward;
+			planet.revolutionTime = 60;
+			planets.chapters[c] = planet.transform;
 			int[] levels = Enumerable.Range(0, GameState.LEVELS.Length).Where(i => GameState.LEVELS[i].chapter == c).ToArray();
 			for (int k = 0; k < levels.Length; k++)
 				PlanetButton(levels[k], new Vector3(PLANET_X[c] + (k - (levels.Length - 1) / 2f) * 1.2f, 0, 0));
@@ -204,6 +218,19 @@ public static class Scenes
 		icon.color = Color.clear;
 	}
 
+	/// <summary>A lever that pruning the tree switches on, turning on the camera's focus point.</summary>
+	static void Lever()
+	{
+		Switch lever = Thing<Switch>("Lever", new Vector3(-2.5f, -2.5f, 0), 0.5f);
+		lever.lever = new GameObject("Handle").transform;
+		lever.lever.SetParent(lever.transform, false);
+		GameObject focus = GameObject.Find("CameraFocusPoint");
+		focus.GetComponent<CameraFocusPoint>().isActive = false;
+		lever.onOn.targets.Add(new Signal.Target { gameObject = focus, method = "TurnOn" });
+		lever.onOff.targets.Add(new Signal.Target { gameObject = focus, method = "TurnOff" });
+		Assets.tree.onPruned.targets.Add(new Signal.Target { gameObject = lever.gameObject, method = "On" });
+	}
+
 	/// <summary>The camera's intro starts high above the zone and its outro ends wide on the sky; a focus point marks the crown.</summary>
 	static void CameraMarkers()
 	{
@@ -235,13 +262,20 @@ public static class Scenes
 		return go.AddComponent<T>();
 	}
 
-	/// <summary>A draggable rock that breaks the branches it touches and bends the ones near it.</summary>
+	/// <summary>A draggable rock that drops into place as the level starts, breaks the branches it touches and bends the ones near it.</summary>
 	static void Rock(Vector3 position)
 	{
+		Transform anchor = new GameObject("RockAnchor").transform;
+		anchor.position = position + Vector3.down * 7.5f;
 		Obstacle rock = Thing<Obstacle>("Rock", position, 1);
+		rock.transform.SetParent(anchor);
 		rock.gameObject.AddComponent<CircleCollider2D>().radius = 0.5f;
 		rock.repelBufferDist = 0.75f;
+		rock.isDynamic = true;
 		rock.gameObject.AddComponent<RockNode>();
+		RockNodeEntrance entrance = rock.gameObject.AddComponent<RockNodeEntrance>();
+		entrance.shadow = Assets.Child<SpriteRenderer>(anchor, "RockShadow");
+		entrance.shadow.transform.position = position + Vector3.down * 0.5f;
 	}
 
 	/// <summary>A ledge that branches reflect off.</summary>
@@ -313,6 +347,161 @@ public static class Scenes
 			node.isDraggable = false;
 			Placeholders.Fill(node);
 		}
+	}
+
+	/// <summary>A time lapse of a few frames.</summary>
+	static TimeLapse TimeLapse(Component parent)
+	{
+		TimeLapse timeLapse = Assets.Child<TimeLapse>(parent, "TimeLapse");
+		for (int i = 0; i < 3; i++) Assets.Child<SpriteRenderer>(timeLapse, "Frame" + i).gameObject.SetActive(false);
+		return timeLapse;
+	}
+
+	/// <summary>The last level: the time lapse of the city, then its tree growing up to the first star and on to the top, and the credits.</summary>
+	static void CivEnding()
+	{
+		LevelState level = Common(l => { l.goalFruitScore = 999; l.treeParmsOverride = Assets.tallTree; });
+		var score = new GameObject("StarsScore").AddComponent<StarsScore>();
+		Star firstStar = Assets.Child<Star>(score, "FirstStar");
+		firstStar.gameObject.AddComponent<SpriteRenderer>().sprite = new Sprite(0.3f, 0.3f);
+		firstStar.transform.localPosition = new Vector3(0, 0.5f, 0);
+
+		PostCiv civ = Thing<PostCiv>("PostCiv", Vector3.zero, 1);
+		civ.timeLapseGroup = new GameObject("TimeLapseGroup");
+		civ.timeLapse = TimeLapse(civ.timeLapseGroup.transform);
+		civ.firstStar = firstStar.gameObject;
+		civ.firstStarFocusPoint = Thing<CameraFocusPoint>("FirstStarFocusPoint", new Vector3(0, 3.5f, 0), 1);
+		civ.firstStarFocusPoint.isActive = false;
+		civ.tree = Thing<Tree>("CivTree", new Vector3(0, level.groundPosY, 0), 1);
+		civ.tree.parms = Assets.tallTree;
+		civ.tree.forceAutogrow = true;
+		Placeholders.Fill(civ.tree);
+		civ.tree.gameObject.SetActive(false);
+		civ.backupZone = Zone(0, new Vector3(0, level.groundPosY, 0), 6, false);
+		civ.backupZone.gameObject.SetActive(false);
+		civ.endCredits = Thing<EndCredits>("EndCredits", new Vector3(0, -5, 0), 1);
+		GUIText credits = civ.endCredits.gameObject.AddComponent<GUIText>();
+		credits.text = "<b>Thanks for playing</b>";
+		civ.endCredits.gameObject.AddComponent<TextShadow>();
+		TextURL link = Assets.Child<TextURL>(civ.endCredits, "Website");
+		link.url = "https://example.org/";
+		link.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(3, 0.5f);
+		link.underline = Assets.Child<GUIText>(link, "Underline");
+		link.underline.enabled = false;
+		civ.endCredits.gameObject.SetActive(false);
+		Placeholders.Fill(civ);
+	}
+
+	/// <summary>The teaser: two shots, the second running the whole timed sequence to the quit.</summary>
+	static void Teaser()
+	{
+		Common(l => { l.isTeaser = l.isCutscene = true; l.goalFruitScore = 999; });
+		Teaser teaser = Thing<Teaser>("Teaser", Vector3.zero, 1);
+		teaser.shots = new[] { new GameObject("Shot0"), new GameObject("Shot1") };
+		teaser.shots[1].SetActive(false);
+		teaser.timeLapse = TimeLapse(teaser);
+		teaser.zoomCurve = AnimationCurve.Linear(0, 0, 1, 1);
+		teaser.swipeLeft = SplineSwipe("SwipeLeft", -1, 0);
+		teaser.swipeRight = SplineSwipe("SwipeRight", 1, 0);
+		teaser.swipeLeft.gameObject.SetActive(false);
+		teaser.swipeRight.gameObject.SetActive(false);
+		teaser.badIntroSound = Thing<BadIntroSound>("BadIntroSound", Vector3.zero, 1);
+		teaser.badIntroSound.gameObject.SetActive(false);
+		Placeholders.Fill(teaser);
+		foreach (Component c in new Component[] { teaser.badNode, teaser.buildingLeft, teaser.buildingRight, teaser.buildingRightUpper, teaser.easterEggSprite, teaser.titleSprite })
+			c.gameObject.SetActive(c == teaser.titleSprite);
+		foreach (GameObject go in new[] { teaser.tree, teaser.comet1, teaser.comet2, teaser.comet3 }) go.SetActive(false);
+	}
+
+	static SplineSwipe SplineSwipe(string name, float x, int key)
+	{
+		SplineSwipe swipe = Thing<SplineSwipe>(name, Vector3.zero, 1);
+		swipe.path = swipe.gameObject.AddComponent<iTweenPath>();
+		swipe.path.nodes.AddRange(new[] { new Vector3(x - 1, 1, 0), new Vector3(x, 0.5f, 0), new Vector3(x + 1, 1, 0) });
+		swipe.numberKeyPressToPlay = key;
+		return swipe;
+	}
+
+	/// <summary>The trailer: a long camera move and zoom, with the screen capture rig beside it.</summary>
+	static void Trailer()
+	{
+		Common(l => { l.isTrailer = true; l.goalFruitScore = 999; });
+		Trailer trailer = Thing<Trailer>("Trailer", Vector3.zero, 1);
+		Assets.Child<ScreenCaptureRig>(trailer, "ScreenCaptureRig");
+	}
+
+	static void TrailerTimeLapse()
+	{
+		Common(l => { l.isTrailer = true; l.goalFruitScore = 999; });
+		Trailer_TimeLapse trailer = Thing<Trailer_TimeLapse>("Trailer_TimeLapse", Vector3.zero, 1);
+		trailer.timeLapse = TimeLapse(trailer);
+		trailer.cameraStart = new GameObject("CameraStart").transform;
+		trailer.cameraStart.position = new Vector3(0, 5, 0);
+		trailer.cameraStart.localScale = Vector3.one * 32;
+		Placeholders.Fill(trailer);
+		foreach (CanvasGroup g in new[] { trailer.outNowGroup, trailer.badgeGroup, trailer.secondScreenGroup }) { g.alpha = 0; g.gameObject.SetActive(false); }
+	}
+
+	static void TrailerTimeLapseIntro()
+	{
+		Common(l => { l.isTrailer = true; l.goalFruitScore = 999; });
+		Trailer_TimeLapseIntro trailer = Thing<Trailer_TimeLapseIntro>("Trailer_TimeLapseIntro", Vector3.zero, 1);
+		trailer.timeLapse = TimeLapse(trailer);
+		trailer.cameraEnd = new GameObject("CameraEnd").transform;
+		trailer.cameraEnd.position = new Vector3(0, 2, 0);
+	}
+
+	/// <summary>The demo's last scene: a zone to plant in, a bad node, the sun, and the demo GUI.</summary>
+	static void Cutscene20Demo()
+	{
+		GameState.DEMO_MODE = true;
+		LevelState level = Common(l => { l.isCutscene = true; l.goalFruitScore = 999; });
+		Zone(0, new Vector3(0, level.groundPosY, 0), 6, false);
+		Stars(3, false);
+		Cutscene20_Demo demo = Thing<Cutscene20_Demo>("Cutscene20_Demo", Vector3.zero, 1);
+		demo.badNode = Thing<BadNode>("BadNode", new Vector3(3, 3, 0), 1);
+		demo.badNode.gameObject.AddComponent<CircleCollider2D>().radius = 0.5f;
+		demo.badNode.spriteOverride = Assets.Child<SpriteRenderer>(demo.badNode, "Red");
+		demo.cameraEnd = new GameObject("CameraEnd").transform;
+		demo.cameraEnd.localScale = Vector3.one * 5.4f;
+		Placeholders.Fill(demo);
+		DemoGUI gui = new GameObject("DemoGUI").AddComponent<DemoGUI>();
+		Placeholders.Fill(gui);
+		gui.outroSplashGroup.alpha = 0;
+		gui.outroSplashGroup.gameObject.SetActive(false);
+	}
+
+	static void PromoGIF()
+	{
+		Common(l => { l.isTrailer = true; l.goalFruitScore = 999; });
+		Placeholders.Fill(Thing<PromoGIF>("PromoGIF", Vector3.zero, 1));
+	}
+
+	/// <summary>A swipe played by key 1 and a transform that follows two paths after a second.</summary>
+	static void Splines()
+	{
+		Common(l => { l.isTrailer = true; l.goalFruitScore = 999; });
+		SplineSwipe("SplineSwipe", 0, 1);
+		SplineTransform spline = Thing<SplineTransform>("SplineTransform", Vector3.zero, 1);
+		spline.targetTransform = Thing<SpriteRenderer>("Comet", Vector3.zero, 0.3f).transform;
+		spline.delayTime = 1;
+		spline.paths = new iTweenPath[2];
+		for (int i = 0; i < 2; i++)
+		{
+			spline.paths[i] = Assets.Child<iTweenPath>(spline, "Path" + i);
+			spline.paths[i].nodes.AddRange(new[] { new Vector3(-2, i, 0), new Vector3(0, i + 1, 0), new Vector3(2, i, 0) });
+		}
+		spline.pathTimes = new[] { 2f, 2f };
+	}
+
+	/// <summary>Frames at 30 a second while space toggles it, quitting after a second of them.</summary>
+	static void ScreenshotMovie()
+	{
+		Common(l => { l.isTrailer = true; l.goalFruitScore = 999; });
+		var movie = new GameObject("ScreenshotMovie").AddComponent<ScreenshotMovie>();
+		movie.sizeMultiplier = 1;
+		movie.captureTime = 1;
+		movie.quitOnFinish = true;
 	}
 
 	/// <summary>The goal's stars in a row across the sky, and a secret one above them.</summary>

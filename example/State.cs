@@ -32,6 +32,18 @@ public static class State
 		o.WriteLine($"menu: {GameGUI.Instance.isInMenu}, camera mode: {GameGUI.Instance.cameraMode}, paused: {Time.timeScale == 0}");
 		foreach (Text text in Object.FindObjectsOfType<Text>().Where(t => t.enabled && t.text != "" && Alpha(t) > 0))
 			o.WriteLine($"text {text.name}: \"{text.text}\" (alpha {Alpha(text):F2})");
+		foreach (TimeLapse timeLapse in Object.FindObjectsOfType<TimeLapse>())
+			o.WriteLine($"time lapse: frame {timeLapse.frame}{(timeLapse.isPlaying ? ", playing" : "")}");
+		foreach (EndCredits credits in Object.FindObjectsOfType<EndCredits>())
+			o.WriteLine($"credits: {(credits.rolling ? "rolling" : "rolled")}");
+		foreach (CanvasGroup screen in Object.FindObjectsOfType<CanvasGroup>().Where(g => g.alpha > 0 && !g.transform.root.GetComponent<GameGUI>()))
+			o.WriteLine($"screen {screen.name} (alpha {screen.alpha:F2})");
+		foreach (SplineTransform spline in Object.FindObjectsOfType<SplineTransform>())
+			o.WriteLine($"spline target {spline.targetTransform.name}: {spline.targetTransform.position}");
+		foreach (Switch lever in Object.FindObjectsOfType<Switch>())
+			o.WriteLine($"switch {lever.name}: handle at {Mathf.DeltaAngle(0, lever.lever.localEulerAngles.z):F0} degrees");
+		foreach (CameraFocusPoint focus in Object.FindObjectsOfType<CameraFocusPoint>())
+			o.WriteLine($"focus point {focus.name}: {(focus.isActive ? "on" : "off")}");
 		string hints = Hints();
 		if (hints != "") o.WriteLine("hints:" + hints);
 		if (ChapterPlanet.Instance != null)

@@ -1,15 +1,24 @@
 using UnityEngine;
-using System;
 
 /// <summary>
-/// The demo build's outro splash and restart.
+/// The demo build's GUI: its outro splash, and the restart that starts the demo over from the
+/// first level.
 /// </summary>
 public class DemoGUI : LittleMissBehaviour {
 
-	const string CUTSCENES_ISSUE = "Filled by the cutscenes issue.";
+	public CanvasGroup outroSplashGroup;
 
 	public static DemoGUI Instance { get; private set; }
 
-	public void Demo_ShowOutroSplash() { throw new NotImplementedException(CUTSCENES_ISSUE); }
-	public void Demo_Restart() { throw new NotImplementedException(CUTSCENES_ISSUE); }
+	void Awake() {
+		Instance = this;
+	}
+
+	public void Demo_ShowOutroSplash() {
+		GameGUI.Instance.FadeGroupIn(outroSplashGroup, 2f);
+	}
+
+	public void Demo_Restart() {
+		GameState.Instance.LoadLevel(0, false);
+	}
 }

@@ -239,8 +239,11 @@ public class GameState : LittleMissBehaviour {
 		return Util.LoadedLevelName() == LEVEL_SELECT;
 	}
 
+	/// <summary>
+	/// Any scene but the level select is played, numbered level or not.
+	/// </summary>
 	public bool IsPlayingLevel() {
-		return LoadedIndex() >= 0;
+		return !IsLevelMainMenu();
 	}
 
 	public bool IsActiveLevelIndex(int index) {

@@ -10,6 +10,8 @@ public class LevelState : LittleMissBehaviour {
 
 	const float FINISH_LEVEL_TIME = 4f;
 	const float WIND_FADE_TIME = 2f;
+	// how near a branch must come to the last level's first star to touch it
+	const float FIRST_STAR_TOUCH_DIST = 0.5f;
 
 	[Header("LEVEL")]
 	public bool isCutscene = false;
@@ -113,6 +115,29 @@ public class LevelState : LittleMissBehaviour {
 		}
 
 		UpdateLostLevel(player);
+		UpdateFirstStar();
+	}
+
+	/// <summary>
+	/// In the last level, a branch that reaches the first star touches it.
+	/// </summary>
+	void UpdateFirstStar() {
+		if (postCivTouchedFirstStar || starsScore == null || !GameState.Instance.IsLastLevel()) {
+			return;
+		}
+
+		Vector2 star = starsScore.GetStar(0, false).transform.position;
+		foreach (Tree tree in GameState.Instance.trees) {
+			foreach (TreeBranch branch in tree.GetTreeBranches()) {
+				if (branch == null) {
+					break;
+				}
+				if (Vector2.Distance(branch.GetEndPos(), star) < FIRST_STAR_TOUCH_DIST) {
+					postCivTouchedFirstStar = true;
+					return;
+				}
+			}
+		}
 	}
 
 	/// <summary>

@@ -96,7 +96,7 @@ namespace UnityEngine
 
 	public static class Application
 	{
-		public static string dataPath = Directory.GetCurrentDirectory();
+		public static string dataPath = Path.Combine(Directory.GetCurrentDirectory(), "Assets");
 		public static string persistentDataPath = Path.Combine(Path.GetTempPath(), "game-stand-in");
 		public static SystemLanguage systemLanguage = SystemLanguage.English;
 		/// <summary>Addresses opened, newest last; each is printed too.</summary>
