@@ -380,9 +380,9 @@ public static class Scenes
 		civ.backupZone = Zone(0, new Vector3(0, level.groundPosY, 0), 6, false);
 		civ.backupZone.gameObject.SetActive(false);
 		civ.endCredits = Thing<EndCredits>("EndCredits", new Vector3(0, -5, 0), 1);
-		GUIText credits = civ.endCredits.gameObject.AddComponent<GUIText>();
+		GUIText credits = Assets.Child<GUIText>(civ.endCredits, "CreditsText");
 		credits.text = "<b>Thanks for playing</b>";
-		civ.endCredits.gameObject.AddComponent<TextShadow>();
+		credits.gameObject.AddComponent<TextShadow>();
 		TextURL link = Assets.Child<TextURL>(civ.endCredits, "Website");
 		link.url = "https://example.org/";
 		link.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(3, 0.5f);

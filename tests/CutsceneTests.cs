@@ -151,7 +151,7 @@ public class CutsceneTests
 		GameObject credits = Object.FindObjectOfType<PostCiv>().endCredits.gameObject;
 		credits.SetActive(true);
 		Run("wait 0.1");
-		GUIText shadow = credits.GetComponentsInChildren<GUIText>().First(t => t.gameObject != credits && t.name != "Underline");
+		GUIText shadow = credits.GetComponentsInChildren<GUIText>().Single(t => t.name == "CreditsText(Clone)");
 		Assert.Equal("Thanks for playing", shadow.text);
 		Assert.Equal(new Vector2(3, -3), shadow.pixelOffset);
 		Run("click 0 -5");
