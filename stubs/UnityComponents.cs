@@ -57,10 +57,9 @@ namespace UnityEngine
 	{
 		public Vector3[] vertices = new Vector3[0];
 		public int[] triangles = new int[0];
-		public Vector2[] uv = new Vector2[0];
 		public Color32[] colors32 = new Color32[0];
 		public int vertexCount => vertices.Length;
-		public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; colors32 = new Color32[0]; }
+		public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; colors32 = new Color32[0]; }
 		internal Bounds Bounds()
 		{
 			if (vertices.Length == 0) return new Bounds();
@@ -91,7 +90,6 @@ namespace UnityEngine
 	{
 		public bool orthographic = true;
 		public float orthographicSize = 5f;
-		public Color backgroundColor = Color.black;
 		/// <summary>The active camera tagged MainCamera, else the first active one made.</summary>
 		public static Camera main
 		{
@@ -144,7 +142,7 @@ namespace UnityEngine
 
 	public class BoxCollider2D : Collider2D
 	{
-		public Vector2 size = Vector2.one;
+		public Vector2 size = new Vector2(1, 1);
 		public override bool OverlapPoint(Vector2 p)
 		{
 			Vector2 local = transform.InverseTransformPoint(p);
@@ -255,7 +253,6 @@ namespace UnityEngine
 		public float volume = 1f;
 		public float pitch = 1f;
 		public bool loop;
-		public bool playOnAwake;
 		bool m_Playing, m_Paused;
 		float m_StartedAt;
 		/// <summary>One-shot clips played through this source, newest last.</summary>
@@ -336,7 +333,6 @@ namespace UnityEngine
 	{
 		public float alpha = 1f;
 		public bool interactable = true;
-		public bool blocksRaycasts = true;
 	}
 
 	public enum TextureFormat { RGB24, RGBA32 }

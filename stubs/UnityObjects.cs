@@ -181,7 +181,6 @@ namespace UnityEngine
 		public void StopCoroutine(IEnumerator routine) { foreach (Coroutine c in Host.coroutines) if (c.owner == this && c.root == routine) c.done = true; }
 		public void StopCoroutine(Coroutine routine) { if (routine != null && routine.owner == this) routine.done = true; }
 		public void StopAllCoroutines() { foreach (Coroutine c in Host.coroutines) if (c.owner == this) c.done = true; }
-		public static void print(object message) => Debug.Log(message);
 	}
 
 	public class ScriptableObject : Object
@@ -244,7 +243,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		[NonSerialized] internal Transform m_Parent;
 		[NonSerialized] internal List<Transform> children = new List<Transform>();
@@ -305,7 +304,6 @@ namespace UnityEngine
 		public int childCount => children.Count;
 		public Transform GetChild(int i) => children[i];
 		public Transform Find(string n) => children.FirstOrDefault(c => c.name == n);
-		public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
 		internal void ReplaceWith(Transform t)
 		{

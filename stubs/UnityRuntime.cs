@@ -127,7 +127,6 @@ namespace UnityEngine
 		public static bool HasKey(string key) => Values.ContainsKey(key);
 		public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out string v) ? v : defaultValue;
 		public static void SetString(string key, string value) { Values[key] = value; Save(); }
-		public static void DeleteAll() { Values.Clear(); Save(); }
 		public static void Save()
 		{
 			Directory.CreateDirectory(Application.persistentDataPath);
