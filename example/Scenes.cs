@@ -422,17 +422,20 @@ public static class Scenes
 		return swipe;
 	}
 
+	/// <summary>What a trailer tool's scene holds: a scene of its own with no goal to reach.</summary>
+	static void TrailerScene() => Common(l => { l.isTrailer = true; l.goalFruitScore = 999; });
+
 	/// <summary>The trailer: a long camera move and zoom, with the screen capture rig beside it.</summary>
 	static void Trailer()
 	{
-		Common(l => { l.isTrailer = true; l.goalFruitScore = 999; });
+		TrailerScene();
 		Trailer trailer = Thing<Trailer>("Trailer", Vector3.zero, 1);
 		Assets.Child<ScreenCaptureRig>(trailer, "ScreenCaptureRig");
 	}
 
 	static void TrailerTimeLapse()
 	{
-		Common(l => { l.isTrailer = true; l.goalFruitScore = 999; });
+		TrailerScene();
 		Trailer_TimeLapse trailer = Thing<Trailer_TimeLapse>("Trailer_TimeLapse", Vector3.zero, 1);
 		trailer.timeLapse = TimeLapse(trailer);
 		trailer.cameraStart = new GameObject("CameraStart").transform;
@@ -444,7 +447,7 @@ public static class Scenes
 
 	static void TrailerTimeLapseIntro()
 	{
-		Common(l => { l.isTrailer = true; l.goalFruitScore = 999; });
+		TrailerScene();
 		Trailer_TimeLapseIntro trailer = Thing<Trailer_TimeLapseIntro>("Trailer_TimeLapseIntro", Vector3.zero, 1);
 		trailer.timeLapse = TimeLapse(trailer);
 		trailer.cameraEnd = new GameObject("CameraEnd").transform;
@@ -473,14 +476,14 @@ public static class Scenes
 
 	static void PromoGIF()
 	{
-		Common(l => { l.isTrailer = true; l.goalFruitScore = 999; });
+		TrailerScene();
 		Placeholders.Fill(Thing<PromoGIF>("PromoGIF", Vector3.zero, 1));
 	}
 
 	/// <summary>A swipe played by key 1 and a transform that follows two paths after a second.</summary>
 	static void Splines()
 	{
-		Common(l => { l.isTrailer = true; l.goalFruitScore = 999; });
+		TrailerScene();
 		SplineSwipe("SplineSwipe", 0, 1);
 		SplineTransform spline = Thing<SplineTransform>("SplineTransform", Vector3.zero, 1);
 		spline.targetTransform = Thing<SpriteRenderer>("Comet", Vector3.zero, 0.3f).transform;
@@ -497,7 +500,7 @@ public static class Scenes
 	/// <summary>Frames at 30 a second while space toggles it, quitting after a second of them.</summary>
 	static void ScreenshotMovie()
 	{
-		Common(l => { l.isTrailer = true; l.goalFruitScore = 999; });
+		TrailerScene();
 		var movie = new GameObject("ScreenshotMovie").AddComponent<ScreenshotMovie>();
 		movie.sizeMultiplier = 1;
 		movie.captureTime = 1;
