@@ -26,7 +26,14 @@ public class MenuTests
 		Assert.Equal(CameraController.MIN_SIZE, cam.orthographicSize, 2);
 		Assert.True(GameState.numTimesUsedManualCam > 0);
 		Run("touch2 -1 0 1 0", "drag2 -1 -40 1 -40", "release2");
-		Assert.True(cam.transform.position.y <= 25 - cam.orthographicSize + 0.01f);
+		float top = cam.transform.position.y;
+		Assert.True(top <= 25 - cam.orthographicSize + 0.01f);
+
+		// The smart camera, stopped by the pan, comes back on a double tap and looks for the tree.
+		Run("touch 0 -3.5", "drag 0 -2", "release", "wait 1");
+		Assert.Equal(top, cam.transform.position.y, 2);
+		Run("doubletap 0 0", "wait 3");
+		Assert.True(cam.transform.position.y < top - 1);
 		Assert.Empty(Host.exceptions);
 	}
 
@@ -94,6 +101,12 @@ public class MenuTests
 		Assert.Contains("plant", Run("state"));
 		Run("touch 0 -3.5", "drag 0 -2", "release", "wait 4");
 		Assert.DoesNotContain("hints: plant", Run("state"));
+
+		Play.Start("Level01");
+		Run("touch 0 -3.5", "drag 0 -2", "release", "wait 4.5");
+		Assert.Contains("hints: prune", Run("state"));
+		Run("touch -1.5 0.5", "drag 1.5 0.5", "release", "wait 1");
+		Assert.DoesNotContain("prune", Run("state"));
 
 		Play.Start("Attract00");
 		Run("touch 0 -3.5", "drag 0 -2", "release", "wait 5.5");
