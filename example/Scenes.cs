@@ -84,6 +84,11 @@ public static class Scenes
 		settings?.Invoke(levelState);
 		Placeholders.Fill(levelState);
 		levelState.noise.gameObject.AddComponent<ScaleWithCamera>();
+		// the treenglish hint's hand sways from side to side while the hint shows
+		iTweenEvent sway = levelState.treenglishTutorialGestureIcon.gameObject.AddComponent<iTweenEvent>();
+		sway.type = "MoveBy";
+		sway.values = iTween.Hash("x", 1f, "time", 1f, "easetype", "easeInOutSine", "looptype", "pingPong");
+		sway.playAutomatically = false;
 
 		var cam = new GameObject("Main Camera") { tag = "MainCamera" };
 		cam.transform.position = new Vector3(0, 0, CameraController.DEFAULT_Z);

@@ -49,7 +49,6 @@ namespace UnityEngine
 		public static Vector3 mousePosition;
 		internal static bool mousePresent;
 
-		public static bool GetKey(KeyCode k) => held.Contains(k);
 		public static bool GetKeyDown(KeyCode k) => down.Contains(k);
 		public static bool GetKeyUp(KeyCode k) => up.Contains(k);
 		public static bool GetKeyDown(string name) => TryKey(name, out KeyCode k) && down.Contains(k);
