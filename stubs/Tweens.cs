@@ -339,27 +339,28 @@ public class iTween : MonoBehaviour
 		foreach (iTween tw in target.GetComponents<iTween>()) if (tw.tweenName == name) { tw.stopped = true; Destroy(tw); }
 	}
 
-	/// <summary>How much the screen is faded to black, from 0 to 1.</summary>
-	public static float cameraFade;
+	/// <summary>How much the screen is faded to black, from 0 to 1; the fade object goes with its scene.</summary>
+	public static float cameraFade => fadeObject ? fadeAmount : 0f;
+	static float fadeAmount;
 	static GameObject fadeObject;
 	public static void CameraFadeAdd()
 	{
 		if (fadeObject) return;
 		fadeObject = new GameObject("iTween Camera Fade");
-		cameraFade = 0;
+		fadeAmount = 0;
 	}
 	public static void CameraFadeTo(Hashtable args)
 	{
 		CameraFadeAdd();
-		float from = cameraFade, to = F(args, "amount", 1);
-		Launch(fadeObject, args, tw => k => cameraFade = from + (to - from) * k);
+		float from = fadeAmount, to = F(args, "amount", 1);
+		Launch(fadeObject, args, tw => k => fadeAmount = from + (to - from) * k);
 	}
 	public static void CameraFadeFrom(Hashtable args)
 	{
 		CameraFadeAdd();
 		float from = F(args, "amount", 1);
-		cameraFade = from;
-		Launch(fadeObject, args, tw => k => cameraFade = from * (1 - k));
+		fadeAmount = from;
+		Launch(fadeObject, args, tw => k => fadeAmount = from * (1 - k));
 	}
 }
 
