@@ -82,7 +82,6 @@ namespace UnityEngine
 				if (!m_Own) { m_Mesh = m_Mesh ? Instantiate(m_Mesh) : new Mesh(); m_Own = true; }
 				return m_Mesh;
 			}
-			set { m_Mesh = value; m_Own = true; }
 		}
 	}
 
