@@ -82,6 +82,7 @@ public static class Assets
 	{
 		BranchParms p = ScriptableObject.CreateInstance<BranchParms>();
 		p.heliotropism = 3f;
+		p.miniBranchMinDepth = 5;
 		p.branchAngles = AnimationCurve.Linear(0, 30, maxDepth, 40);
 		p.chanceSkipBranch = AnimationCurve.Linear(0, 0, maxDepth, 0.3f);
 		p.chanceContinueTrunk = AnimationCurve.Linear(0, 0.5f, maxDepth, 0.2f);

@@ -118,6 +118,7 @@ public static class Scenes
 		Assets.Child<Transform>(gui.treenglishEffectPrefab, "WindZone");
 		Placeholders.Fill(gui);
 
+		gui.secretWinColor = new Color(0.4f, 0.6f, 1);
 		gui.pulseRect.gameObject.AddComponent<Image>();
 		gui.gestureIcon.gameObject.SetActive(false);
 		gui.gestureGlowIcon.gameObject.SetActive(false);
@@ -512,7 +513,7 @@ public static class Scenes
 		movie.quitOnFinish = true;
 	}
 
-	/// <summary>The goal's stars in a row across the sky, and a secret one above them.</summary>
+	/// <summary>The goal's stars in a row across the sky, and a hidden secret one just below their middle.</summary>
 	static void Stars(int goal, bool secret)
 	{
 		var score = new GameObject("StarsScore").AddComponent<StarsScore>();
@@ -521,7 +522,7 @@ public static class Scenes
 			Star star = Assets.Child<Star>(score, i < goal ? "Star" + i : "SecretStar");
 			star.gameObject.AddComponent<SpriteRenderer>().sprite = new Sprite(0.3f, 0.3f);
 			star.isSecret = i == goal;
-			star.transform.position = star.isSecret ? new Vector3(0, 4.5f, 0) : new Vector3(-2.5f + 5f * i / Math.Max(1, goal - 1), 3.5f, 0);
+			star.transform.position = star.isSecret ? new Vector3(0, 3, 0) : new Vector3(-2.5f + 5f * i / Math.Max(1, goal - 1), 3.5f, 0);
 		}
 	}
 }

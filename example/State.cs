@@ -27,7 +27,7 @@ public static class State
 		if (bonus > 0) o.WriteLine($"bonus flowers: {bonus}");
 		if (level.starsScore != null)
 			o.WriteLine("stars: petals fed " + string.Join(" ", level.starsScore.GetComponentsInChildren<Star>(true).Select(s => s.petalsFed)));
-		if (game.player != null) o.WriteLine($"score: {game.player.fruitScore} of {level.goalFruitScore}");
+		if (game.player != null) o.WriteLine($"score: {game.player.fruitScore} of {level.goalFruitScore}{(game.player.secretScore > 0 ? ", secret found" : "")}");
 		o.WriteLine($"won: {level.HasWonLevel()}, lost: {level.lostLevel}");
 		o.WriteLine($"menu: {GameGUI.Instance.isInMenu}, camera mode: {GameGUI.Instance.cameraMode}, paused: {Time.timeScale == 0}");
 		foreach (Text text in Object.FindObjectsOfType<Text>().Where(t => t.enabled && t.text != "" && Alpha(t) > 0))
@@ -52,7 +52,7 @@ public static class State
 			foreach (ButtonChapterPlanet b in Object.FindObjectsOfType<ButtonChapterPlanet>())
 			{
 				SpriteRenderer sr = b.GetComponent<SpriteRenderer>();
-				o.WriteLine($"planet {b.levelIndex + 1}: {game.saveData.levelStates[b.levelIndex]}, color {sr.color}{(b.transform.localScale.x > b.defaultSize + 0.01f ? ", active" : "")}{(b.starSprite.gameObject.activeSelf ? ", star" : "")}");
+				o.WriteLine($"planet {b.levelIndex + 1}: {game.saveData.levelStates[b.levelIndex]}, color {sr.color}{(b.transform.localScale.x > b.defaultSize + 0.01f ? ", active" : "")}{(b.starSprite.gameObject.activeSelf ? ", star " + b.starSprite.color : "")}");
 			}
 		}
 		Camera cam = Camera.main;

@@ -36,6 +36,11 @@ public class TreeBranch : LittleMissBehaviour {
 	const float SAW_CUT_RATIO = 0.5f;
 	const float POLLEN_WAIT = 1f;
 	const float POLLEN_FLIGHT_TIME = 2f;
+	// how far above a tip another branch casts shade on it
+	const float SHADE_HEIGHT = 10f;
+	const int SHADE_CHECK_FRAMES = 60;
+	// how near a tip must come to the secret star to grow its flower
+	const float SECRET_STAR_REACH = 0.5f;
 
 	public Transform containerTransform;
 
@@ -62,6 +67,8 @@ public class TreeBranch : LittleMissBehaviour {
 	bool isStump;
 	bool won;
 	bool decaying;
+	bool noFruit;
+	bool inShadow;
 
 	float length;
 	float width;
@@ -96,7 +103,7 @@ public class TreeBranch : LittleMissBehaviour {
 		directChildren.Clear();
 		myFruit.Clear();
 		prunedOff = infected = fullyInfected = currentlyGrowing = boosted = recycled = false;
-		hasSplit = manualGrow = isStump = won = decaying = hadGodRayFruit = false;
+		hasSplit = manualGrow = isStump = won = decaying = hadGodRayFruit = inShadow = false;
 		godRay = null;
 		reflectionObstacle = null;
 		windVolume = null;
@@ -145,6 +152,7 @@ public class TreeBranch : LittleMissBehaviour {
 		growthTime = depthParms.growthTime * (1f + UnityEngine.Random.Range(-parms.branchLengthenTimeVariance, parms.branchLengthenTimeVariance) * 0.5f);
 		thickenTime = depthParms.thickenTime;
 		splitRatio = Mathf.Clamp01(parms.branchSplitTimeRatio + UnityEngine.Random.Range(-parms.branchSplitTimeVariance, parms.branchSplitTimeVariance) * 0.25f);
+		noFruit = isMiniBranch && UnityEngine.Random.value >= parms.miniBranchFruitChance;
 
 		length = START_LENGTH;
 		width = targetWidth * parms.startThicknessRatio;
@@ -212,9 +220,6 @@ public class TreeBranch : LittleMissBehaviour {
 			width = Mathf.MoveTowards(width, targetWidth, targetWidth / thickenTime * dt);
 			Bend(parms, dt);
 
-			if (!hasSplit && length >= targetLength * splitRatio) {
-				Split(parms);
-			}
 			if (length >= targetLength && width >= targetWidth) {
 				currentlyGrowing = false;
 			}
@@ -222,6 +227,9 @@ public class TreeBranch : LittleMissBehaviour {
 			// after the win the branches fill out toward their full size
 			length = Mathf.MoveTowards(length, parms.maxLength.Evaluate(depth), parms.extraGrowthMaxRate.Evaluate(depth) * dt);
 			width = Mathf.MoveTowards(width, parms.maxWidth.Evaluate(depth), parms.extraThickenMaxRate.Evaluate(depth) * dt);
+		}
+		if (!hasSplit && length >= targetLength * splitRatio) {
+			Split(parms);
 		}
 
 		foreach (TreeBranch child in directChildren) {
@@ -231,6 +239,7 @@ public class TreeBranch : LittleMissBehaviour {
 		if (IsTip()) {
 			CollectEnergy(dt);
 			TryFlower();
+			TrySecretFlower();
 		}
 	}
 
@@ -257,41 +266,57 @@ public class TreeBranch : LittleMissBehaviour {
 	/// Splits into children: as many as branchesPerDepth says (two otherwise), each turned by
 	/// branchAngles plus angleRandom from this branch, alternating sides, at most
 	/// maxAngleRelativeToParent from it and minAngleRelativeToSister from each other; a child is
-	/// skipped by chanceSkipBranch, and chanceContinueTrunk adds one straight on.
+	/// skipped by chanceSkipBranch, and chanceContinueTrunk adds one straight on. From
+	/// miniBranchMinDepth on, up to maxMiniBranchesPerBranch mini-branches sprout by
+	/// miniBranchChance, also past the tree's max depth; they do not split. A tip refused only by the
+	/// tree's branch cap splits once a prune or a ping makes room.
 	/// </summary>
 	void Split(BranchParms parms) {
+		if (canSplit && !tree.CanBranch()) {
+			return;
+		}
 		hasSplit = true;
-		if (!canSplit || depth >= tree.maxDepth || !tree.CanBranch()) {
+		if (!canSplit) {
 			return;
 		}
 
 		tree.SetRandomSeed(this, 1);
-		int count = parms.enableBranchesPerDepth ? Mathf.RoundToInt(parms.branchesPerDepth.Evaluate(depth)) : 2;
 		List<float> angles = new List<float>();
-		if (UnityEngine.Random.value < parms.chanceContinueTrunk.Evaluate(depth)) {
-			angles.Add(UnityEngine.Random.Range(-parms.angleRandom, parms.angleRandom));
+		if (depth < tree.maxDepth) {
+			int count = parms.enableBranchesPerDepth ? Mathf.RoundToInt(parms.branchesPerDepth.Evaluate(depth)) : 2;
+			if (UnityEngine.Random.value < parms.chanceContinueTrunk.Evaluate(depth)) {
+				angles.Add(UnityEngine.Random.Range(-parms.angleRandom, parms.angleRandom));
+			}
+
+			float side = Util.RandomSign();
+			for (int i = 0; i < count; i++) {
+				float angle = side * (parms.branchAngles.Evaluate(depth) + UnityEngine.Random.Range(-parms.angleRandom, parms.angleRandom));
+				angle = Mathf.Clamp(angle, -parms.maxAngleRelativeToParent, parms.maxAngleRelativeToParent);
+				side = -side;
+				if (UnityEngine.Random.value < parms.chanceSkipBranch.Evaluate(depth)) {
+					continue;
+				}
+				if (angles.Exists(a => Mathf.Abs(Mathf.DeltaAngle(a, angle)) < parms.minAngleRelativeToSister)) {
+					continue;
+				}
+				angles.Add(angle);
+			}
 		}
 
-		float side = Util.RandomSign();
-		for (int i = 0; i < count; i++) {
-			float angle = side * (parms.branchAngles.Evaluate(depth) + UnityEngine.Random.Range(-parms.angleRandom, parms.angleRandom));
-			angle = Mathf.Clamp(angle, -parms.maxAngleRelativeToParent, parms.maxAngleRelativeToParent);
-			side = -side;
-			if (UnityEngine.Random.value < parms.chanceSkipBranch.Evaluate(depth)) {
-				continue;
+		int branchCount = angles.Count;
+		for (int i = 0; i < parms.maxMiniBranchesPerBranch && depth >= parms.miniBranchMinDepth; i++) {
+			float angle = UnityEngine.Random.Range(-parms.maxAngleRelativeToParent, parms.maxAngleRelativeToParent);
+			if (UnityEngine.Random.value < parms.miniBranchChance && !angles.Exists(a => Mathf.Abs(Mathf.DeltaAngle(a, angle)) < parms.minAngleRelativeToSister)) {
+				angles.Add(angle);
 			}
-			if (angles.Exists(a => Mathf.Abs(Mathf.DeltaAngle(a, angle)) < parms.minAngleRelativeToSister)) {
-				continue;
-			}
-			angles.Add(angle);
 		}
 
-		foreach (float angle in angles) {
+		for (int i = 0; i < angles.Count; i++) {
 			if (directChildren.Count >= MAX_CHILDREN || !tree.CanBranch()) {
 				break;
 			}
 			TreeBranch child = tree.GetTreeBranch(tree.parms.branchPrefab.Spawn(transform.position, transform.rotation).gameObject);
-			child.Setup(false, tree, depth + 1, this, angle, isMiniBranch, true, 0f, angles.Count == 1);
+			child.Setup(false, tree, depth + 1, this, angles[i], isMiniBranch || i >= branchCount, i < branchCount, 0f, branchCount == 1);
 		}
 	}
 
@@ -411,24 +436,39 @@ public class TreeBranch : LittleMissBehaviour {
 
 	#region flowers
 
+	/// <summary>
+	/// A tip with a branch of its tree above it is in shade and collects as in shadow; the shade is
+	/// looked at once every SHADE_CHECK_FRAMES frames, on the branch's own turn.
+	/// </summary>
 	void CollectEnergy(float dt) {
 		if (GameState.Instance.IsFirstLevel()) {
 			tree.AddEnergyFirstLevel(TIP_ENERGY * dt, isMiniBranch);
-		} else {
-			tree.AddEnergy(TIP_ENERGY * dt);
+			return;
 		}
+		if (IsRoundRobinTurn(-1, SHADE_CHECK_FRAMES)) {
+			Vector2 end = GetEndPos(), hit = Vector2.zero;
+			inShadow = false;
+			foreach (TreeBranch branch in tree.branches.Values) {
+				if (branch != this && branch.IntersectsLine(end + Vector2.up * 0.01f, end + Vector2.up * SHADE_HEIGHT, ref hit)) {
+					inShadow = true;
+					break;
+				}
+			}
+		}
+		tree.AddEnergy(TIP_ENERGY * dt, inShadow);
 	}
 
 	/// <summary>
-	/// A tip between the tree's first and last flowering depths, long enough, grows one flower from
-	/// the tree's fruit reserve or its energy.
+	/// A long enough tip from the tree's first flowering depth onward grows one flower from the
+	/// tree's fruit reserve or its energy, once it has split or the branch cap keeps it from
+	/// splitting; a mini-branch flowers by miniBranchFruitChance.
 	/// </summary>
 	void TryFlower() {
 		FruitParms fruitParms = tree.parms.fruitParms;
-		if (!tree.IsFruitTree() || fruitParms == null || !hasSplit || myFruit.Count > 0 || !CanStillSpawnFruit(false)) {
+		if (!tree.IsFruitTree() || fruitParms == null || (!hasSplit && tree.CanBranch()) || myFruit.Count > 0 || noFruit || !CanStillSpawnFruit(false)) {
 			return;
 		}
-		if (depth < fruitParms.minFruitDepth || depth > fruitParms.maxFruitDepth || length < fruitParms.minLengthToSpawnFruit) {
+		if (depth < fruitParms.minFruitDepth || length < fruitParms.minLengthToSpawnFruit) {
 			return;
 		}
 
@@ -452,6 +492,24 @@ public class TreeBranch : LittleMissBehaviour {
 				}
 			}
 		}
+	}
+
+	/// <summary>
+	/// On a level with a secret, a tip that reaches the hidden secret star grows a secret flower,
+	/// which reveals the star.
+	/// </summary>
+	void TrySecretFlower() {
+		int level = GameState.Instance.levelIndex;
+		if (level < 0 || !GameState.Instance.HasSecret(level) || LevelState.Instance.starsScore == null || !tree.IsFruitTree() || !CanStillSpawnFruit(false)) {
+			return;
+		}
+		Star star = LevelState.Instance.starsScore.GetStar(0, true);
+		if (!star.isSecret || star.revealed || Vector2.Distance(GetEndPos(), star.transform.position) > SECRET_STAR_REACH) {
+			return;
+		}
+		Fruit fruit = tree.parms.fruitParms.fruitPrefab.Spawn(GetEndPos(), Quaternion.identity);
+		myFruit.Add(fruit);
+		fruit.Setup(this, length, false, false, 0f, false, true);
 	}
 
 	public bool CanStillSpawnFruit(bool bonusFromGrowth) {
@@ -521,7 +579,8 @@ public class TreeBranch : LittleMissBehaviour {
 	}
 
 	/// <summary>
-	/// Cut off: drops away from the tree and decays with its children.
+	/// Cut off: drops away from the tree and decays with its children; their flowers let go of it at
+	/// once and fall on their own, and one still held when the branch is recycled goes with it.
 	/// </summary>
 	void FallOff(Vector2 pruneVector) {
 		MarkPruned();
@@ -535,10 +594,8 @@ public class TreeBranch : LittleMissBehaviour {
 		prunedOff = true;
 		tree.branches.Remove(id);
 		foreach (Fruit fruit in myFruit.ToArray()) {
-			fruit.Lose(true);
-			fruit.DieAndFallOff();
+			fruit.DieAndFallOff(true);
 		}
-		myFruit.Clear();
 		foreach (TreeBranch child in directChildren) {
 			child.MarkPruned();
 		}
@@ -557,7 +614,6 @@ public class TreeBranch : LittleMissBehaviour {
 		foreach (Fruit fruit in myFruit.ToArray()) {
 			fruit.DieAndFallOff(true);
 		}
-		myFruit.Clear();
 		StartCoroutine(Decay_Internal(time));
 	}
 
@@ -658,7 +714,7 @@ public class TreeBranch : LittleMissBehaviour {
 	public void InGodRay(GodRay _godRay) {
 		godRay = _godRay;
 		FruitParms fruitParms = tree.parms.fruitParms;
-		if (!hadGodRayFruit && IsTip() && tree.IsFruitTree() && depth >= fruitParms.minFruitDepth && depth <= fruitParms.maxFruitDepth) {
+		if (!hadGodRayFruit && IsTip() && tree.IsFruitTree() && depth >= fruitParms.minFruitDepth) {
 			hadGodRayFruit = true;
 			Fruit fruit = fruitParms.fruitPrefab.Spawn(GetEndPos(), Quaternion.identity);
 			myFruit.Add(fruit);

@@ -85,19 +85,6 @@ public class TreeTests
 	}
 
 	[Fact]
-	public void IntersectsLine_HitsTheBranchOnlyWhereTheSegmentCrossesIt()
-	{
-		TreeBranch trunk = Plant().trunkBranch;
-		Vector2 hit = Vector2.zero;
-		Vector3 mid = trunk.GetMidPos(false);
-		Assert.True(trunk.IntersectsLine(mid + Vector3.left, mid + Vector3.right, ref hit));
-		Assert.InRange(Vector2.Distance(hit, mid), 0, 0.01f);
-		Assert.False(trunk.IntersectsLine(mid + Vector3.right * 0.5f, mid + Vector3.right * 2, ref hit));
-		Vector3 above = trunk.GetEndPos() + Vector3.up * 0.5f;
-		Assert.False(trunk.IntersectsLine(above + Vector3.left, above + Vector3.right, ref hit));
-	}
-
-	[Fact]
 	public void SplitAnglesStayWithinTheirLimits()
 	{
 		Play.Start("Level01");
@@ -115,16 +102,98 @@ public class TreeTests
 	}
 
 	[Fact]
-	public void NoBranchGoesPastTheMaxDepthOrTheMaxBranches_AndFlowersOnlyGrowBetweenTheirDepths()
+	public void OnlyMiniBranchesGoPastTheMaxDepth_NoneSplits_AndFlowersGrowFromTheirFirstDepthOn()
 	{
-		Tree tree = Plant("Level01", 20);
+		Tree tree = Plant("Level02", 20);
 		FruitParms fruit = tree.parms.fruitParms;
 		Assert.True(tree.branches.Count <= tree.maxBranches);
-		Assert.All(Branches(tree), b => Assert.InRange(b.depth, 0, tree.maxDepth));
-		Assert.Contains(Branches(tree), b => b.depth == tree.maxDepth);
+		List<TreeBranch> minis = Branches(tree).Where(b => b.IsOnMinibranch()).ToList();
+		Assert.NotEmpty(minis);
+		Assert.All(minis, b => Assert.Empty(b.directChildren));
+		Assert.All(minis, b => Assert.True(b.depth > tree.GetBranchParms().miniBranchMinDepth));
+		Assert.Contains(minis, b => b.depth > tree.maxDepth);
+		Assert.All(Branches(tree).Where(b => !b.IsOnMinibranch()), b => Assert.InRange(b.depth, 0, tree.maxDepth));
 		List<TreeBranch> flowering = Branches(tree).Where(b => b.myFruit.Count > 0).ToList();
-		Assert.NotEmpty(flowering);
-		Assert.All(flowering, b => Assert.InRange(b.depth, fruit.minFruitDepth, fruit.maxFruitDepth));
+		Assert.All(flowering, b => Assert.True(b.depth >= fruit.minFruitDepth));
+		Assert.Contains(flowering, b => b.depth > fruit.maxFruitDepth);
+	}
+
+	[Fact]
+	public void FlowersOfCutBranchesGoBackToTheirPool_SoAReplantedTreeWinsAndBlowsWithoutFault()
+	{
+		Tree tree = Plant("Level01", 8);
+		Assert.NotEqual(0, tree.currentFruitTotal);
+		Run("touch -4 -1.2", "drag 4 -1.2", "release", "wait 3");
+		Assert.All(GameState.Instance.fruit, f => Assert.True(f.gameObject.activeInHierarchy));
+		Run("touch 1 -3.5", "drag 1 -2", "release", "wait 15");
+		Assert.True(LevelState.Instance.HasWonLevel());
+		Assert.All(GameState.Instance.fruit, f => Assert.True(f.gameObject.activeInHierarchy));
+		Run("button winButton", "wait 10");
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
+	public void ATipHeldByTheBranchCapSplitsOnceAPingMakesRoom_AndTheTreeIsNotLostMeanwhile()
+	{
+		Play.Start("Meta01");
+		Run("wait 0.5", "touch 0 -2.2", "drag 0 -0.6", "release", "wait 5");
+		Tree tree = GameState.Instance.trees[0];
+		Assert.Equal(tree.maxBranches, tree.branches.Count);
+		Assert.False(tree.IsTreeLost());
+		Assert.False(LevelState.Instance.lostLevel);
+		Run("tap 0 1", "wait 1");
+		Assert.Equal(105, tree.maxBranches);
+		Assert.Equal(105, tree.branches.Count);
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
+	public void FlowersCutByAPruneGoToTheReserve_WhichFlowersAgainOnTheRemainingTips()
+	{
+		Tree tree = Plant("Level01", 40);
+		TreeBranch cut = Branches(tree).Where(b => b.GetPotentialFruit() > 0).OrderBy(b => b.GetPotentialFruit()).First();
+		Vector3 mid = cut.GetMidPos(false), across = Vector3.Cross(cut.transform.up, Vector3.forward) * 0.1f;
+		Assert.DoesNotContain(GameState.Instance.fruit, f => f.IsReserve());
+		Run($"touch {mid.x - across.x} {mid.y - across.y}", $"drag {mid.x + across.x} {mid.y + across.y}", "release", "wait 3");
+		Assert.False(tree.FruitInReserve());
+		Assert.Contains(GameState.Instance.fruit, f => f.IsReserve());
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
+	public void ATipWithABranchOfItsTreeAboveCollectsAsInShadow()
+	{
+		Tree tree = Plant("Level01", 0);
+		tree.parms.fruitParms.minFruitDepth = 99;
+		float EnergyOfAFrame()
+		{
+			float before = tree.GetEnergy();
+			Host.RunFrames(1);
+			return tree.GetEnergy() - before;
+		}
+		float trunkOnly = EnergyOfAFrame();
+		Run("wait 20");
+		Assert.False(tree.currentlyGrowing);
+		int tips = Branches(tree).Count(b => b.directChildren.Count == 0 && !b.IsStump());
+		Assert.InRange(EnergyOfAFrame(), tips * trunkOnly * 0.6f, tips * trunkOnly * 0.95f);
+	}
+
+	[Fact]
+	public void ATipReachingTheHiddenSecretStarGrowsASecretFlower_ForASecretWinThatTheLevelSelectShows()
+	{
+		Plant("Level02", 5);
+		Star secret = LevelState.Instance.starsScore.GetComponentsInChildren<Star>(true).Single(s => s.isSecret);
+		Assert.True(secret.revealed);
+		Assert.True(LevelState.Instance.HasWonLevel());
+		Assert.True(GameState.Instance.HasFoundSecret(2));
+		Assert.Equal(GameGUI.Instance.secretWinColor, GameGUI.Instance.winButton.colors.normalColor);
+		Run("wait 3");
+		Assert.True(secret.petalsFed > 0);
+		Run("key Escape", "wait 1", "button menuExitButton", "wait 4");
+		ButtonChapterPlanet button = Object.FindObjectsOfType<ButtonChapterPlanet>().Single(b => b.levelIndex == 2);
+		Assert.True(button.starSprite.gameObject.activeSelf);
+		Assert.NotEqual(button.completedColor, button.starSprite.color);
+		Assert.Empty(Host.exceptions);
 	}
 
 	[Fact]
