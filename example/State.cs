@@ -16,7 +16,7 @@ public static class State
 		foreach (Zone zone in level.zones)
 			o.WriteLine($"zone {zone.id}: surface ({zone.surfaceLine.x:F2}, {zone.surfaceLine.y:F2})-({zone.surfaceLine.z:F2}, {zone.surfaceLine.w:F2}), seeds {zone.seeds}, dormant {zone.dormant}");
 		foreach (Tree tree in game.trees.Where(t => t != null))
-			o.WriteLine($"tree {tree.id}: planted {tree.IsPlanted()}, growing {tree.currentlyGrowing}, lost {tree.IsTreeLost()}, branches {tree.branches.Count} of {tree.maxBranches}, stumps {tree.branches.Values.Count(b => b.IsStump())}, infected {tree.branches.Values.Count(b => b.infected)}, deepest {tree.currMaxDepth}, flowers {tree.currentFruitTotal}, bounds {tree.GetFullBounds().min}-{tree.GetFullBounds().max}");
+			o.WriteLine($"tree {tree.id}: at {tree.transform.position}, planted {tree.IsPlanted()}, growing {tree.currentlyGrowing}, lost {tree.IsTreeLost()}, branches {tree.branches.Count} of {tree.maxBranches}, stumps {tree.branches.Values.Count(b => b.IsStump())}, infected {tree.branches.Values.Count(b => b.infected)}, deepest {tree.currMaxDepth}, flowers {tree.currentFruitTotal}, bounds {tree.GetFullBounds().min}-{tree.GetFullBounds().max}");
 		foreach (Obstacle obstacle in game.obstacles)
 			o.WriteLine($"obstacle {obstacle.name}: {obstacle.transform.position}{(obstacle.GetComponent<RockNode>() is RockNode rock && rock.isDragging ? " dragging" : "")}");
 		foreach (BadNode node in game.badNodes) o.WriteLine($"bad node: {node.transform.position}");
@@ -75,6 +75,7 @@ public static class State
 		SpriteRenderer treenglish = LevelState.Instance.treenglishTutorialGestureIcon;
 		if (treenglish.enabled && treenglish.color.a > 0 && treenglish.gameObject.activeInHierarchy && LevelState.Instance.treenglishTutorialEffect.isPlaying) hints += " treenglish";
 		if (gui.pinchZoomGroup.gameObject.activeInHierarchy && gui.pinchZoomGroup.alpha > 0) hints += " pinch-zoom";
+		if (gui.skipIcon.gameObject.activeInHierarchy && Alpha(gui.skipIcon) > 0) hints += " skip";
 		return hints;
 	}
 

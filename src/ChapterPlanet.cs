@@ -27,7 +27,13 @@ public class ChapterPlanet : LittleMissBehaviour {
 		Camera.main.transform.position = new Vector3(start.x, start.y, CameraController.DEFAULT_Z);
 	}
 
+	/// <summary>
+	/// The music follows the view, except while a chosen level's transition fades it out.
+	/// </summary>
 	void Update() {
+		if (transitioningToLevel) {
+			return;
+		}
 		int chapter = GetVisibleChapter();
 		float dist = Vector2.Distance(Camera.main.transform.position, chapters[chapter].position);
 		Music.Instance.DriveVolumeInChapterPlanet(chapter, Mathf.Clamp01(1f - dist / musicRadius));

@@ -122,9 +122,13 @@ public class GameState : LittleMissBehaviour {
 
 	#region navigation
 
+	/// <summary>
+	/// Loading the loaded level again, or choosing in the level select the level last played and
+	/// left unfinished, is a restart.
+	/// </summary>
 	public void LoadLevel(int index, bool _skipIntroTransition) {
 		skipIntroTransition = _skipIntroTransition;
-		isRestart = index == LoadedIndex();
+		isRestart = index == LoadedIndex() || (Util.LoadedLevelName() == LEVEL_SELECT && index == activeLevelIndex && !IsLevelCompleted(index));
 		showTitle = false;
 		SetLevel(index);
 		Load(LEVELS[index].scene);

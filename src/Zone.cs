@@ -83,7 +83,7 @@ public class Zone : LittleMissBehaviour {
 
 	void AutoPlant() {
 		Vector3 middle = new Vector3((surfaceLine.x + surfaceLine.z) * 0.5f, (surfaceLine.y + surfaceLine.w) * 0.5f, 0f);
-		Seed seed = GameState.Instance.player.seedPrefab.Spawn();
+		Seed seed = GameState.Instance.player.seedPrefab.Spawn(middle, Quaternion.identity);
 		seed.Setup(middle, this, null, true);
 	}
 

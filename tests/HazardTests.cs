@@ -97,7 +97,9 @@ public class HazardTests
 		Assert.False(dormant.CanPlant(dormant.transform.position + Vector3.down * 0.5f));
 		Run("wait 0.5", "touch -1 -3.5", "drag -1 -2", "release", "wait 12");
 		Assert.False(dormant.dormant);
-		Assert.Contains(GameState.Instance.trees, t => t.GetZone() == dormant && t.IsPlanted());
+		Tree woken = GameState.Instance.trees.Single(t => t.GetZone() == dormant);
+		Assert.True(woken.IsPlanted());
+		Assert.Equal(dormant.transform.position.x, woken.transform.position.x, 2);
 		Assert.Contains(GameState.Instance.trees[0].branches.Values, b => b.windVolume != null);
 		Assert.Empty(Host.exceptions);
 	}

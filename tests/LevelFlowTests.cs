@@ -39,16 +39,29 @@ public class LevelFlowTests
 	}
 
 	[Fact]
-	public void ARestartedLevelOffersTheSkip_WhichSavesSkippedAndMovesOn()
+	public void ALevelLeftUnfinishedAndChosenAgainInTheLevelSelectOffersTheSkip_WhichSavesSkippedAndMovesOn()
 	{
-		Start("Level03");
-		GameState.Instance.LoadLevel(GameState.Instance.levelIndex, false);
-		Run("wait 2");
-		Assert.True(GameState.Instance.ShouldShowSkip());
+		string folder = Path.Combine(Path.GetTempPath(), "level-test-" + Path.GetRandomFileName());
+		Start("Intro", folder);
+		GameState.Instance.player.UpdateFruitScore(LevelState.Instance.goalFruitScore);
+		Run("wait 0.1");
+		Start("LevelSelect", folder);
+		Run("wait 7", "click -12 0", "click -12 0", "wait 3");
+		Assert.Equal("Level01", Util.LoadedLevelName());
+		Assert.DoesNotContain("skip", Run("state"));
+
+		Run("key Escape", "wait 1", "button menuExitButton", "wait 4", "click -12 0", "click -12 0", "wait 3");
+		Assert.Equal("Level01", Util.LoadedLevelName());
+		Assert.Contains("hints: skip", Run("state"));
 		Run("button nextButton", "wait 3");
-		Assert.Equal("Level04", Util.LoadedLevelName());
-		Assert.Equal(LEVEL_STATE.SKIPPED, Saved("Level03"));
-		Assert.Equal(LEVEL_STATE.UNLOCKED, Saved("Level04"));
+		Assert.Equal("Level02", Util.LoadedLevelName());
+		Assert.Equal(LEVEL_STATE.SKIPPED, Saved("Level01"));
+		Assert.Equal(LEVEL_STATE.UNLOCKED, Saved("Level02"));
+
+		GameState.Instance.player.UpdateFruitScore(LevelState.Instance.goalFruitScore);
+		Run("wait 1", "key Escape", "wait 1", "button menuExitButton", "wait 4", "click -10.8 0", "click -10.8 0", "wait 3");
+		Assert.Equal("Level02", Util.LoadedLevelName());
+		Assert.DoesNotContain("skip", Run("state"));
 		Assert.Empty(Host.exceptions);
 	}
 

@@ -152,4 +152,15 @@ public class MenuTests
 		Assert.True(Music.Instance.audio.isPlaying);
 		Assert.Empty(Host.exceptions);
 	}
+
+	[Fact]
+	public void ChoosingALevelFadesTheLevelSelectsMusicOut()
+	{
+		Play.Start("LevelSelect");
+		Run("wait 7", "click -13.2 0", "click -13.2 0");
+		float start = Music.Instance.audio.volume;
+		Run("wait 0.6");
+		Assert.InRange(Music.Instance.audio.volume, 0.01f, start - 0.1f);
+		Assert.Empty(Host.exceptions);
+	}
 }

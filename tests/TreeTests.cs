@@ -25,7 +25,7 @@ public class TreeTests
 		Assert.True(tree.currMaxDepth >= 2);
 		Assert.Contains(Branches(tree), b => b.depth > tree.trunkBranch.depth);
 		Assert.Equal(0, LevelState.Instance.zones[0].seeds);
-		Assert.Contains("tree 0: planted True, growing True", Run("state"));
+		Assert.Contains("tree 0: at (0.00, -3.00, 0.00), planted True, growing True", Run("state"));
 		Assert.Empty(Host.exceptions);
 	}
 
