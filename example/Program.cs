@@ -143,7 +143,10 @@ public static class Program
 		Host.Step();
 	}
 
-	/// <summary>Presses a shown button, holding it that long; a button wired to pointer down and up gets both.</summary>
+	/// <summary>
+	/// Presses a shown button, holding it that long; a button wired to pointer down and up gets both.
+	/// An error in its handler is printed and the run goes on, as for messages.
+	/// </summary>
 	static void Press(string name, float seconds)
 	{
 		Button button = UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name == name);
@@ -151,19 +154,26 @@ public static class Program
 		for (Transform t = button.transform; t != null; t = t.parent)
 		{
 			CanvasGroup g = t.GetComponent<CanvasGroup>();
-			if (g != null && !g.interactable) return;
+			if (g != null && !g.interactable) throw new FormatException("button '" + name + "' is not interactable: its group '" + t.name + "' is not");
 		}
-		if (!button.interactable) return;
-		if (Scenes.pointerHandlers.TryGetValue(name, out var handlers))
+		if (!button.interactable) throw new FormatException("button '" + name + "' is not interactable");
+		try
 		{
-			handlers.down();
-			Host.RunSeconds(Math.Max(seconds, Time.unscaledDeltaTime));
-			handlers.up();
+			if (Scenes.pointerHandlers.TryGetValue(name, out var handlers))
+			{
+				handlers.down();
+				Host.RunSeconds(Math.Max(seconds, Time.unscaledDeltaTime));
+				handlers.up();
+			}
+			else
+			{
+				Host.RunSeconds(seconds);
+				button.onClick.Invoke();
+			}
 		}
-		else
+		catch (Exception e)
 		{
-			Host.RunSeconds(seconds);
-			button.onClick.Invoke();
+			Host.Report(e);
 		}
 		Host.Step();
 	}

@@ -168,7 +168,11 @@ public static class Scenes
 
 	static void Wire(Button button, Action handler) => button.onClick.AddListener(() => handler());
 
-	/// <summary>The level select: a planet a chapter, six units apart, with its level buttons in a row across it.</summary>
+	/// <summary>
+	/// The level select: a chapter every six units, holding its turning planet and its level buttons
+	/// in a row across it, from 0.84 left of its centre to 0.56 right, where the buttons' fade-in
+	/// looks for them.
+	/// </summary>
 	static void LevelSelect()
 	{
 		Common(l => { l.showZones = false; l.allowSmartCam = false; });
@@ -177,21 +181,25 @@ public static class Scenes
 		planets.chapters = new Transform[Assets.CHAPTERS];
 		for (int c = 0; c < Assets.CHAPTERS; c++)
 		{
-			Rotator planet = Thing<Rotator>("Chapter" + c, new Vector3(PLANET_X[c], 0, 0), 4);
+			Transform chapter = new GameObject("Chapter" + c).transform;
+			chapter.position = new Vector3(PLANET_X[c], 0, 0);
+			Rotator planet = Thing<Rotator>("Planet", chapter.position, 4);
+			planet.transform.SetParent(chapter);
 			planet.axis = Vector3.forward;
 			planet.revolutionTime = 60;
 			planets.chapters[c] = planet.transform;
 			int[] levels = Enumerable.Range(0, GameState.LEVELS.Length).Where(i => GameState.LEVELS[i].chapter == c).ToArray();
 			for (int k = 0; k < levels.Length; k++)
-				PlanetButton(levels[k], new Vector3(PLANET_X[c] + (k - (levels.Length - 1) / 2f) * 1.2f, 0, 0));
+				PlanetButton(levels[k], chapter, -0.84f + 1.4f * k / Math.Max(1, levels.Length - 1));
 		}
 	}
 
 	public static readonly float[] PLANET_X = { -12, -6, 0, 6, 12 };
 
-	static void PlanetButton(int level, Vector3 position)
+	static void PlanetButton(int level, Transform chapter, float x)
 	{
-		ButtonChapterPlanet button = Thing<ButtonChapterPlanet>("Planet" + level, position, 0.8f);
+		ButtonChapterPlanet button = Thing<ButtonChapterPlanet>("Planet" + level, chapter.position + Vector3.right * x, 0.8f);
+		button.transform.SetParent(chapter);
 		button.gameObject.AddComponent<CircleCollider2D>().radius = 0.4f;
 		button.levelIndex = level;
 		button.highlightColor = new Color(1, 1, 0.6f);
@@ -402,18 +410,20 @@ public static class Scenes
 	static void Teaser()
 	{
 		Common(l => { l.isTeaser = l.isCutscene = true; l.goalFruitScore = 999; });
+		Stars(3, false);
 		Teaser teaser = Thing<Teaser>("Teaser", Vector3.zero, 1);
 		teaser.shots = new[] { new GameObject("Shot0"), new GameObject("Shot1") };
 		teaser.shots[1].SetActive(false);
 		teaser.timeLapse = TimeLapse(teaser);
 		teaser.zoomCurve = AnimationCurve.Linear(0, 0, 1, 1);
-		teaser.swipeLeft = SplineSwipe("SwipeLeft", -1, 0);
-		teaser.swipeRight = SplineSwipe("SwipeRight", 1, 0);
+		teaser.swipeLeft = SplineSwipe("SwipeLeft", -1, -1);
+		teaser.swipeRight = SplineSwipe("SwipeRight", 1, -1);
 		teaser.swipeLeft.gameObject.SetActive(false);
 		teaser.swipeRight.gameObject.SetActive(false);
 		teaser.badIntroSound = Thing<BadIntroSound>("BadIntroSound", Vector3.zero, 1);
 		teaser.badIntroSound.gameObject.SetActive(false);
 		Placeholders.Fill(teaser);
+		teaser.websiteGroup.alpha = teaser.comingSoonGroup.alpha = 0;
 		foreach (Component c in new Component[] { teaser.badNode, teaser.buildingLeft, teaser.buildingRight, teaser.buildingRightUpper, teaser.easterEggSprite, teaser.titleSprite })
 			c.gameObject.SetActive(c == teaser.titleSprite);
 		foreach (GameObject go in new[] { teaser.tree, teaser.comet1, teaser.comet2, teaser.comet3 }) go.SetActive(false);
@@ -428,8 +438,12 @@ public static class Scenes
 		return swipe;
 	}
 
-	/// <summary>What a trailer tool's scene holds: a scene of its own with no goal to reach.</summary>
-	static void TrailerScene() => Common(l => { l.isTrailer = true; l.goalFruitScore = 999; });
+	/// <summary>What a trailer tool's scene holds: a scene of its own with no goal to reach, and the stars that every level holds.</summary>
+	static void TrailerScene()
+	{
+		Common(l => { l.isTrailer = true; l.goalFruitScore = 999; });
+		Stars(3, false);
+	}
 
 	/// <summary>The trailer: a long camera move and zoom, with the screen capture rig beside it.</summary>
 	static void Trailer()

@@ -1,6 +1,7 @@
 // What the `state` command prints: one fact a line.
 using System.IO;
 using System.Linq;
+using PigeonCoopToolkit.Effects.Trails;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -38,6 +39,8 @@ public static class State
 			o.WriteLine($"credits: {(credits.rolling ? "rolling" : "rolled")}");
 		foreach (CanvasGroup screen in Object.FindObjectsOfType<CanvasGroup>().Where(g => g.alpha > 0 && !g.transform.root.GetComponent<GameGUI>()))
 			o.WriteLine($"screen {screen.name} (alpha {screen.alpha:F2})");
+		foreach (SmoothTrail trail in Object.FindObjectsOfType<SmoothTrail>().Where(t => t.points.Count > 0))
+			o.WriteLine($"swipe trail: {trail.points.Count} points from {trail.points[0].Value} to {trail.points[^1].Value}");
 		foreach (SplineTransform spline in Object.FindObjectsOfType<SplineTransform>())
 			o.WriteLine($"spline target {spline.targetTransform.name}: {spline.targetTransform.position}");
 		foreach (Switch lever in Object.FindObjectsOfType<Switch>())
@@ -71,7 +74,7 @@ public static class State
 		GameObject swipe = GameObject.Find("SwipeIcon");
 		if (swipe != null && swipe.GetComponent<SpriteRenderer>().color.a > 0) hints += " prune";
 		GameObject tap = GameObject.Find("TapIcon");
-		if (tap != null && tap.GetComponent<SpriteRenderer>().color.a > 0 && !GameState.firstTimeDragged) hints += " drag";
+		if (tap != null && tap.GetComponent<SpriteRenderer>().color.a > 0) hints += " drag";
 		SpriteRenderer treenglish = LevelState.Instance.treenglishTutorialGestureIcon;
 		if (treenglish.enabled && treenglish.color.a > 0 && treenglish.gameObject.activeInHierarchy && LevelState.Instance.treenglishTutorialEffect.isPlaying) hints += " treenglish";
 		if (gui.pinchZoomGroup.gameObject.activeInHierarchy && gui.pinchZoomGroup.alpha > 0) hints += " pinch-zoom";

@@ -135,7 +135,8 @@ namespace UnityEngine
 				m = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
 			return messages[(type, message)] = m;
 		}
-		internal static void Report(Exception e)
+		/// <summary>Logs an error that a script threw and goes on, as Unity does.</summary>
+		public static void Report(Exception e)
 		{
 			exceptions.Add(e);
 			Console.Error.WriteLine("Exception: " + e);

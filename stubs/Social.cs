@@ -1,7 +1,6 @@
 // Stand-in for Unity's Social API (the sign-in and achievements service): signs in locally and
-// records the achievements reported while signed in.
+// answers each achievement report with whether the player is signed in.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -15,12 +14,6 @@ namespace UnityEngine
 	public static class Social
 	{
 		public static readonly LocalUser localUser = new LocalUser();
-		/// <summary>Achievement ids reported while signed in, oldest first.</summary>
-		public static readonly List<string> reportedAchievements = new List<string>();
-		public static void ReportProgress(string achievementID, double progress, Action<bool> callback)
-		{
-			if (localUser.authenticated && progress >= 100.0) reportedAchievements.Add(achievementID);
-			callback?.Invoke(localUser.authenticated);
-		}
+		public static void ReportProgress(string achievementID, double progress, Action<bool> callback) => callback?.Invoke(localUser.authenticated);
 	}
 }

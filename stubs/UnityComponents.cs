@@ -254,8 +254,6 @@ namespace UnityEngine
 		public bool loop;
 		bool m_Playing, m_Paused;
 		float m_StartedAt;
-		/// <summary>One-shot clips played through this source, newest last.</summary>
-		public readonly List<AudioClip> oneShots = new List<AudioClip>();
 		/// <summary>Clips played by PlayClipAtPoint, newest last.</summary>
 		public static readonly List<AudioClip> clipsAtPoint = new List<AudioClip>();
 		// A clip that is not looping ends after its length, at its pitch.
@@ -263,7 +261,8 @@ namespace UnityEngine
 		public void Play() { m_Playing = true; m_Paused = false; m_StartedAt = Time.time; }
 		public void Stop() { m_Playing = false; m_Paused = false; }
 		public void Pause() => m_Paused = true;
-		public void PlayOneShot(AudioClip clip, float volumeScale = 1f) => oneShots.Add(clip);
+		// A one-shot leaves the source's own clip and play state as they are.
+		public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume = 1f) => clipsAtPoint.Add(clip);
 	}
 

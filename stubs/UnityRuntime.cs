@@ -3,6 +3,7 @@
 // moves in fixed steps that Host drives; input is fed by the host; PlayerPrefs persist to a file.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -97,7 +98,8 @@ namespace UnityEngine
 	{
 		public static string dataPath = Path.Combine(Directory.GetCurrentDirectory(), "Assets");
 		public static string persistentDataPath = Path.Combine(Path.GetTempPath(), "game-stand-in");
-		public static SystemLanguage systemLanguage = SystemLanguage.English;
+		/// <summary>The machine's language, from its current UI culture, as Unity takes the system's.</summary>
+		public static SystemLanguage systemLanguage = Enum.TryParse(CultureInfo.CurrentUICulture.Parent.EnglishName, out SystemLanguage language) ? language : SystemLanguage.Unknown;
 		/// <summary>Addresses opened, newest last; each is printed too.</summary>
 		public static readonly List<string> openedURLs = new List<string>();
 		public static void OpenURL(string url) { openedURLs.Add(url); Console.WriteLine("open url: " + url); }

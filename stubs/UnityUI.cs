@@ -51,10 +51,9 @@ namespace UnityEngine.EventSystems
 {
 	public class EventSystem : Behaviour
 	{
-		/// <summary>Set by the host while the pointer is over a UI element.</summary>
-		public bool pointerOverUI;
 		public static EventSystem current => Object.FindObjectsOfType<EventSystem>().LastOrDefault(e => e.enabled);
-		public bool IsPointerOverGameObject() => pointerOverUI;
-		public bool IsPointerOverGameObject(int pointerId) => pointerOverUI;
+		// The host presses buttons by name and never puts a finger or the mouse on the UI.
+		public bool IsPointerOverGameObject() => false;
+		public bool IsPointerOverGameObject(int pointerId) => false;
 	}
 }

@@ -42,12 +42,28 @@ public class CutsceneTests
 	}
 
 	[Fact]
-	public void TheTrailersMoveTheCameraToTheirEnds_AndTheCaptureRigHidesTheHud()
+	public void TheTeaserPlaysItsSwipesWhenItSwitchesThemOn_AndShowsItsEndScreensOnlyWhenItFadesThemIn()
+	{
+		Play.Start("Teaser");
+		Run("wait 25");
+		Assert.DoesNotContain("screen websiteGroup", Run("state"));
+		Assert.DoesNotContain("screen comingSoonGroup", Run("state"));
+		Transform swipe = GameState.Instance.player.swipes[0].transform;
+		Vector3 end = Object.FindObjectOfType<Teaser>().swipeRight.path.nodes[^1];
+		Assert.NotEqual(end.x, swipe.position.x, 2);
+		Run("wait 3");
+		Assert.Equal(end.x, swipe.position.x, 2);
+		Assert.Equal(end.y, swipe.position.y, 2);
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
+	public void TheTrailersMoveTheCameraToTheirEnds_AndTheCaptureRigHidesTheGoalMarkers()
 	{
 		Play.Start("Trailer");
 		Object.FindObjectOfType<Trailer>().transform.Find("ScreenCaptureRig").gameObject.SetActive(true);
 		Run("wait 25");
-		Assert.Equal(0f, GameGUI.Instance.inGameGroup.alpha);
+		Assert.All(LevelState.Instance.starsScore.GetComponentsInChildren<SpriteRenderer>(), s => Assert.Equal(0f, s.color.a));
 		Assert.Equal(6.17f, Camera.main.transform.position.y, 2);
 		Assert.Equal(0.3f, Camera.main.orthographicSize, 2);
 
@@ -158,7 +174,7 @@ public class CutsceneTests
 		Assert.Equal("https://example.org/", Application.openedURLs.Last());
 
 		Play.Start("LevelSelect");
-		Transform planet = GameObject.Find("Chapter0").transform;
+		Transform planet = ChapterPlanet.Instance.chapters[0];
 		Run("wait 15");
 		Assert.Equal(90f, Mathf.DeltaAngle(0, planet.eulerAngles.z), 0);
 

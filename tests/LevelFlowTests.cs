@@ -46,11 +46,11 @@ public class LevelFlowTests
 		GameState.Instance.player.UpdateFruitScore(LevelState.Instance.goalFruitScore);
 		Run("wait 0.1");
 		Start("LevelSelect", folder);
-		Run("wait 7", "click -12 0", "click -12 0", "wait 3");
+		Run("wait 7", "click -12.14 0", "click -12.14 0", "wait 3");
 		Assert.Equal("Level01", Util.LoadedLevelName());
 		Assert.DoesNotContain("skip", Run("state"));
 
-		Run("key Escape", "wait 1", "button menuExitButton", "wait 4", "click -12 0", "click -12 0", "wait 3");
+		Run("key Escape", "wait 1", "button menuExitButton", "wait 4", "click -12.14 0", "click -12.14 0", "wait 3");
 		Assert.Equal("Level01", Util.LoadedLevelName());
 		Assert.Contains("hints: skip", Run("state"));
 		Run("button nextButton", "wait 3");
@@ -59,7 +59,7 @@ public class LevelFlowTests
 		Assert.Equal(LEVEL_STATE.UNLOCKED, Saved("Level02"));
 
 		GameState.Instance.player.UpdateFruitScore(LevelState.Instance.goalFruitScore);
-		Run("wait 1", "key Escape", "wait 1", "button menuExitButton", "wait 4", "click -10.8 0", "click -10.8 0", "wait 3");
+		Run("wait 1", "key Escape", "wait 1", "button menuExitButton", "wait 4", "click -11.44 0", "click -11.44 0", "wait 3");
 		Assert.Equal("Level02", Util.LoadedLevelName());
 		Assert.DoesNotContain("skip", Run("state"));
 		Assert.Empty(Host.exceptions);

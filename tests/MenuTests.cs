@@ -157,7 +157,7 @@ public class MenuTests
 	public void ChoosingALevelFadesTheLevelSelectsMusicOut()
 	{
 		Play.Start("LevelSelect");
-		Run("wait 7", "click -13.2 0", "click -13.2 0");
+		Run("wait 7", "click -12.84 0", "click -12.84 0");
 		float start = Music.Instance.audio.volume;
 		Run("wait 0.6");
 		Assert.InRange(Music.Instance.audio.volume, 0.01f, start - 0.1f);
