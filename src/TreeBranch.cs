@@ -281,26 +281,24 @@ public class TreeBranch : LittleMissBehaviour {
 		}
 
 		tree.SetRandomSeed(this, 1);
+		int count = depth >= tree.maxDepth ? 0 : (parms.enableBranchesPerDepth ? Mathf.RoundToInt(parms.branchesPerDepth.Evaluate(depth)) : 2);
 		List<float> angles = new List<float>();
-		if (depth < tree.maxDepth) {
-			int count = parms.enableBranchesPerDepth ? Mathf.RoundToInt(parms.branchesPerDepth.Evaluate(depth)) : 2;
-			if (UnityEngine.Random.value < parms.chanceContinueTrunk.Evaluate(depth)) {
-				angles.Add(UnityEngine.Random.Range(-parms.angleRandom, parms.angleRandom));
-			}
+		if (depth < tree.maxDepth && UnityEngine.Random.value < parms.chanceContinueTrunk.Evaluate(depth)) {
+			angles.Add(UnityEngine.Random.Range(-parms.angleRandom, parms.angleRandom));
+		}
 
-			float side = Util.RandomSign();
-			for (int i = 0; i < count; i++) {
-				float angle = side * (parms.branchAngles.Evaluate(depth) + UnityEngine.Random.Range(-parms.angleRandom, parms.angleRandom));
-				angle = Mathf.Clamp(angle, -parms.maxAngleRelativeToParent, parms.maxAngleRelativeToParent);
-				side = -side;
-				if (UnityEngine.Random.value < parms.chanceSkipBranch.Evaluate(depth)) {
-					continue;
-				}
-				if (angles.Exists(a => Mathf.Abs(Mathf.DeltaAngle(a, angle)) < parms.minAngleRelativeToSister)) {
-					continue;
-				}
-				angles.Add(angle);
+		float side = Util.RandomSign();
+		for (int i = 0; i < count; i++) {
+			float angle = side * (parms.branchAngles.Evaluate(depth) + UnityEngine.Random.Range(-parms.angleRandom, parms.angleRandom));
+			angle = Mathf.Clamp(angle, -parms.maxAngleRelativeToParent, parms.maxAngleRelativeToParent);
+			side = -side;
+			if (UnityEngine.Random.value < parms.chanceSkipBranch.Evaluate(depth)) {
+				continue;
 			}
+			if (angles.Exists(a => Mathf.Abs(Mathf.DeltaAngle(a, angle)) < parms.minAngleRelativeToSister)) {
+				continue;
+			}
+			angles.Add(angle);
 		}
 
 		int branchCount = angles.Count;
