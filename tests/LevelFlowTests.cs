@@ -10,6 +10,16 @@ public class LevelFlowTests
 
 	static LEVEL_STATE Saved(string scene) => GameState.Instance.saveData.levelStates[System.Array.FindIndex(GameState.LEVELS, l => l.scene == scene)];
 
+	/// <summary>Wins the first level, then starts a new run at the level select with that progress.</summary>
+	static void StartAtTheLevelSelectAfterWinningTheIntro()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "level-test-" + Path.GetRandomFileName());
+		Start("Intro", folder);
+		GameState.Instance.player.UpdateFruitScore(LevelState.Instance.goalFruitScore);
+		Run("wait 0.1");
+		Start("LevelSelect", folder);
+	}
+
 	[Fact]
 	public void ALevelLoadsAndShowsItsName()
 	{
@@ -41,11 +51,7 @@ public class LevelFlowTests
 	[Fact]
 	public void ALevelLeftUnfinishedAndChosenAgainInTheLevelSelectOffersTheSkip_WhichSavesSkippedAndMovesOn()
 	{
-		string folder = Path.Combine(Path.GetTempPath(), "level-test-" + Path.GetRandomFileName());
-		Start("Intro", folder);
-		GameState.Instance.player.UpdateFruitScore(LevelState.Instance.goalFruitScore);
-		Run("wait 0.1");
-		Start("LevelSelect", folder);
+		StartAtTheLevelSelectAfterWinningTheIntro();
 		Run("wait 7", "click -12.14 0", "click -12.14 0", "wait 3");
 		Assert.Equal("Level01", Util.LoadedLevelName());
 		Assert.DoesNotContain("skip", Run("state"));
@@ -68,11 +74,7 @@ public class LevelFlowTests
 	[Fact]
 	public void SavedProgressComesBackInTheNextRun()
 	{
-		string folder = Path.Combine(Path.GetTempPath(), "level-test-" + Path.GetRandomFileName());
-		Start("Intro", folder);
-		GameState.Instance.player.UpdateFruitScore(LevelState.Instance.goalFruitScore);
-		Run("wait 0.1");
-		Start("LevelSelect", folder);
+		StartAtTheLevelSelectAfterWinningTheIntro();
 		Assert.Contains("saved: Intro=COMPLETED Level01=UNLOCKED Level02=LOCKED", Run("state"));
 	}
 
