@@ -52,8 +52,8 @@ public class Zone : LittleMissBehaviour {
 	}
 
 	/// <summary>
-	/// A dormant zone asks a grown, flowering tree (one that has stopped growing, finished or held
-	/// by its branch cap) for pollen, and wakes when the pollen reaches it.
+	/// A dormant zone asks a grown, flowering tree (one that has stopped growing: finished, lost or
+	/// held by its branch cap) for pollen, and wakes when the pollen reaches it.
 	/// </summary>
 	void Update() {
 		if (!dormant) {
@@ -61,7 +61,7 @@ public class Zone : LittleMissBehaviour {
 		}
 
 		if (!pollenAsked) {
-			Tree grown = GameState.Instance.trees.Find(t => t != null && t.IsPlanted() && !t.currentlyGrowing && !t.isDecaying && t.currentFruitTotal > 0 && t.GetZone() != this);
+			Tree grown = GameState.Instance.trees.Find(t => t != null && t.IsPlanted() && (t.finishedGrowing || !t.currentlyGrowing) && !t.isDecaying && t.currentFruitTotal > 0 && t.GetZone() != this);
 			if (grown != null) {
 				pollenAsked = true;
 				grown.StartCoroutine(grown.ReleasePollen(this));

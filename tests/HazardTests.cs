@@ -103,4 +103,17 @@ public class HazardTests
 		Assert.Contains(GameState.Instance.trees[0].branches.Values, b => b.windVolume != null);
 		Assert.Empty(Host.exceptions);
 	}
+
+	[Fact]
+	public void ALostTreeThatStillHoldsFlowersWakesTheDormantZone()
+	{
+		Play.Start("Level04");
+		Zone dormant = LevelState.Instance.zones.Single(z => z.dormant);
+		Run("wait 0.5", "touch -1.5 -3.5", "drag -1.5 -2", "release", "wait 2.5", "touch -3.5 -0.5", "drag -1.6 -0.5", "release", "wait 14");
+		Tree lost = GameState.Instance.trees[0];
+		Assert.True(lost.IsTreeLost() && lost.currentFruitTotal > 0);
+		Assert.False(dormant.dormant);
+		Assert.Contains(GameState.Instance.trees, t => t.GetZone() == dormant);
+		Assert.Empty(Host.exceptions);
+	}
 }
