@@ -493,12 +493,12 @@ public class TreeBranch : LittleMissBehaviour {
 	}
 
 	/// <summary>
-	/// On a level with a secret, a tip that reaches the hidden secret star grows a secret flower,
-	/// which reveals the star.
+	/// On a level with a secret, before the level is won, a tip that reaches the hidden secret star
+	/// grows a secret flower, which reveals the star.
 	/// </summary>
 	void TrySecretFlower() {
 		int level = GameState.Instance.levelIndex;
-		if (level < 0 || !GameState.Instance.HasSecret(level) || LevelState.Instance.starsScore == null || !tree.IsFruitTree() || !CanStillSpawnFruit(false)) {
+		if (level < 0 || !GameState.Instance.HasSecret(level) || LevelState.Instance.HasWonLevel() || LevelState.Instance.starsScore == null || !tree.IsFruitTree() || !CanStillSpawnFruit(false)) {
 			return;
 		}
 		Star star = LevelState.Instance.starsScore.GetStar(0, true);
@@ -515,12 +515,13 @@ public class TreeBranch : LittleMissBehaviour {
 	}
 
 	/// <summary>
-	/// The flowers this branch and its children hold, or would grow at their tips.
+	/// The flowers of this branch and its children that are still waiting to bloom, bonus flowers
+	/// aside: Fruit.Lose drops them uncounted, so a prune reserves them here.
 	/// </summary>
 	public int GetPotentialFruit() {
 		int count = 0;
 		foreach (Fruit fruit in myFruit) {
-			if (!fruit.IsBonus()) {
+			if (fruit.delaying && !fruit.IsBonus()) {
 				count++;
 			}
 		}
@@ -544,17 +545,17 @@ public class TreeBranch : LittleMissBehaviour {
 
 	/// <summary>
 	/// Cuts the branch where the swipe crossed it: what is past the cut falls with its children and
-	/// decays, their flowers fall and their worth goes to the tree's reserve, and a stump stays.
+	/// decays, their flowers fall and go to the tree's reserve by Fruit's rule, and a stump stays.
 	/// </summary>
 	public void Prune(PlayerSwipe swipe, Vector2 prunePosition, Vector2 pruneVector) {
 		tree.FruitReserveAddPotential(this);
+		LoseFruit();
 
 		foreach (TreeBranch child in directChildren.ToArray()) {
 			child.FallOff(pruneVector);
 		}
 		directChildren.Clear();
 		foreach (Fruit fruit in myFruit.ToArray()) {
-			fruit.Lose(true);
 			fruit.DieAndFallOff();
 		}
 
@@ -574,6 +575,15 @@ public class TreeBranch : LittleMissBehaviour {
 			GameGUI.Instance.TutorialPruneEnd(false);
 		}
 		tree.OnPruned(this);
+	}
+
+	void LoseFruit() {
+		foreach (Fruit fruit in myFruit.ToArray()) {
+			fruit.Lose();
+		}
+		foreach (TreeBranch child in directChildren) {
+			child.LoseFruit();
+		}
 	}
 
 	/// <summary>

@@ -150,13 +150,28 @@ public class TreeTests
 	[Fact]
 	public void FlowersCutByAPruneGoToTheReserve_WhichFlowersAgainOnTheRemainingTips()
 	{
-		Tree tree = Plant("Level01", 40);
-		TreeBranch cut = Branches(tree).Where(b => b.GetPotentialFruit() > 0).OrderBy(b => b.GetPotentialFruit()).First();
+		Tree tree = Plant("Level03", 4.5f);
+		TreeBranch cut = Branches(tree).First(b => b.myFruit.Count > 0 && b.directChildren.Count == 0 && !b.IsOnMinibranch());
 		Vector3 mid = cut.GetMidPos(false), across = Vector3.Cross(cut.transform.up, Vector3.forward) * 0.1f;
 		Assert.DoesNotContain(GameState.Instance.fruit, f => f.IsReserve());
 		Run($"touch {mid.x - across.x} {mid.y - across.y}", $"drag {mid.x + across.x} {mid.y + across.y}", "release", "wait 3");
 		Assert.False(tree.FruitInReserve());
 		Assert.Contains(GameState.Instance.fruit, f => f.IsReserve());
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
+	public void AFlowerCutWithAMiniBranchPastTheMaxDepthDoesNotGoToTheReserve()
+	{
+		Play.Start("Level03");
+		LevelState.Instance.goalFruitScore = 999;
+		Run("wait 0.5", "touch 0 -3.5", "drag 0 -2", "release", "wait 10");
+		Tree tree = GameState.Instance.trees.Single();
+		TreeBranch cut = Branches(tree).First(b => b.IsOnMinibranch() && b.depth > tree.maxDepth && b.myFruit.Count > 0 && !b.myFruit[0].IsBonus());
+		Vector3 mid = Vector3.Lerp(cut.GetMidPos(false), cut.GetEndPos(), 0.5f), across = Vector3.Cross(cut.transform.up, Vector3.forward) * 0.03f;
+		Run($"touch {mid.x - across.x} {mid.y - across.y}", $"drag {mid.x + across.x} {mid.y + across.y}", "release", "wait 3");
+		Assert.True(cut.IsStump());
+		Assert.DoesNotContain(GameState.Instance.fruit, f => f.IsReserve());
 		Assert.Empty(Host.exceptions);
 	}
 
@@ -193,6 +208,17 @@ public class TreeTests
 		ButtonChapterPlanet button = Object.FindObjectsOfType<ButtonChapterPlanet>().Single(b => b.levelIndex == 2);
 		Assert.True(button.starSprite.gameObject.activeSelf);
 		Assert.NotEqual(button.completedColor, button.starSprite.color);
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
+	public void NoSecretFlowerGrowsAfterTheWin()
+	{
+		Play.Start("Level02");
+		Run("wait 0.5", "touch -2.8 -3.5", "drag -2.8 -2", "release", "wait 8");
+		Assert.True(LevelState.Instance.HasWonLevel());
+		Assert.False(LevelState.Instance.starsScore.GetStar(0, true).revealed);
+		Assert.Equal(0, GameState.Instance.player.secretScore);
 		Assert.Empty(Host.exceptions);
 	}
 
