@@ -99,7 +99,7 @@ namespace UnityEngine
 		public static string dataPath = Path.Combine(Directory.GetCurrentDirectory(), "Assets");
 		public static string persistentDataPath = Path.Combine(Path.GetTempPath(), "game-stand-in");
 		/// <summary>The machine's language, from its current UI culture, as Unity takes the system's.</summary>
-		public static SystemLanguage systemLanguage = Enum.TryParse(CultureInfo.CurrentUICulture.Parent.EnglishName, out SystemLanguage language) ? language : SystemLanguage.Unknown;
+		public static SystemLanguage systemLanguage = Enum.TryParse((CultureInfo.CurrentUICulture.IsNeutralCulture ? CultureInfo.CurrentUICulture : CultureInfo.CurrentUICulture.Parent).EnglishName, out SystemLanguage language) ? language : SystemLanguage.Unknown;
 		/// <summary>Addresses opened, newest last; each is printed too.</summary>
 		public static readonly List<string> openedURLs = new List<string>();
 		public static void OpenURL(string url) { openedURLs.Add(url); Console.WriteLine("open url: " + url); }

@@ -62,6 +62,7 @@ public class MenuTests
 	{
 		Play.Start("Level01");
 		AndroidSocialGate.shareFolder = Path.Combine(Application.persistentDataPath, "shared");
+		SystemLanguage before = Application.systemLanguage;
 		Application.systemLanguage = SystemLanguage.French;
 		try
 		{
@@ -72,7 +73,7 @@ public class MenuTests
 		}
 		finally
 		{
-			Application.systemLanguage = SystemLanguage.English;
+			Application.systemLanguage = before;
 		}
 		string png = Directory.GetFiles(AndroidSocialGate.shareFolder, "*.png").Single();
 		Assert.Equal(new byte[] { 137, 80, 78, 71 }, File.ReadAllBytes(png).Take(4));
