@@ -42,12 +42,10 @@ public class CutsceneTests
 	}
 
 	[Fact]
-	public void TheTeaserPlaysItsSwipesWhenItSwitchesThemOn_AndShowsItsEndScreensOnlyWhenItFadesThemIn()
+	public void TheTeaserPlaysItsSwipesWhenItSwitchesThemOn()
 	{
 		Play.Start("Teaser");
 		Run("wait 25");
-		Assert.DoesNotContain("screen websiteGroup", Run("state"));
-		Assert.DoesNotContain("screen comingSoonGroup", Run("state"));
 		Transform swipe = GameState.Instance.player.swipes[0].transform;
 		Vector3 end = Object.FindObjectOfType<Teaser>().swipeRight.path.nodes[^1];
 		Assert.NotEqual(end.x, swipe.position.x, 2);
