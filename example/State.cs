@@ -55,7 +55,7 @@ public static class State
 			foreach (ButtonChapterPlanet b in Object.FindObjectsOfType<ButtonChapterPlanet>())
 			{
 				SpriteRenderer sr = b.GetComponent<SpriteRenderer>();
-				o.WriteLine($"planet {b.levelIndex + 1}: {game.saveData.levelStates[b.levelIndex]}, color {sr.color}{(b.transform.localScale.x > b.defaultSize + 0.01f ? ", active" : "")}{(b.starSprite.gameObject.activeSelf ? ", star " + b.starSprite.color : "")}");
+				o.WriteLine($"planet {b.levelIndex + 1}: {game.saveData.levelStates[b.levelIndex]}, color {sr.color}{(b == ChapterPlanet.Instance.activePlanet ? ", active" : "")}{(b.starSprite.gameObject.activeSelf ? ", star " + b.starSprite.color : "")}");
 			}
 		}
 		Camera cam = Camera.main;

@@ -16,7 +16,7 @@ public class ChapterPlanet : LittleMissBehaviour {
 
 	[HideInInspector] public bool transitioningToLevel;
 
-	ButtonChapterPlanet activePlanet;
+	[HideInInspector] public ButtonChapterPlanet activePlanet;
 
 	public static ChapterPlanet Instance { get; private set; }
 
