@@ -2,10 +2,27 @@ using UnityEngine;
 using System.Runtime.Serialization.Formatters.Binary;
 using System;
 using System.IO;
+using System.Runtime.Serialization;
 
 public class PlayerPrefsSerializer {
 
-    public static BinaryFormatter bf = new BinaryFormatter();
+    public static BinaryFormatter bf = new BinaryFormatter { Binder = new GameTypesBinder() };
+
+    /// <summary>
+    /// Save data holds only the game's own types, so any other type in a stream is refused.
+    /// </summary>
+    class GameTypesBinder : SerializationBinder
+    {
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type type = typeof(SaveData).Assembly.GetType(typeName);
+            if (type == null)
+            {
+                throw new SerializationException("Type not allowed in save data: " + typeName);
+            }
+            return type;
+        }
+    }
 
     public static void Save(string prefKey, object serializableObject)
     {
@@ -40,9 +57,9 @@ public class PlayerPrefsSerializer {
 
     public static T Decode<T>(string serialized)
     {
-        MemoryStream memoryStream = new MemoryStream(Convert.FromBase64String(serialized));
         try
         {
+            MemoryStream memoryStream = new MemoryStream(Convert.FromBase64String(serialized));
             T result = (T)bf.Deserialize(memoryStream);
             return result;    
         }

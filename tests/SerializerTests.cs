@@ -25,5 +25,8 @@ public class SerializerTests
 		string encoded = PlayerPrefsSerializer.Encode(data);
 		Assert.True(PlayerPrefsSerializer.Decode<SaveData>(encoded).finishedGame);
 		Assert.Null(PlayerPrefsSerializer.Decode<SaveData>(System.Convert.ToBase64String(new byte[] { 1, 2, 3 })));
+		Assert.Null(PlayerPrefsSerializer.Decode<SaveData>("not a save!"));
+		// Only the game's own types are read back.
+		Assert.Null(PlayerPrefsSerializer.Decode<object>(PlayerPrefsSerializer.Encode(new System.Collections.Generic.List<int> { 1 })));
 	}
 }
