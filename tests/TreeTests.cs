@@ -49,6 +49,21 @@ public class TreeTests
 	}
 
 	[Fact]
+	public void TheWinningScoreHoldsForASecondAfterTheWin()
+	{
+		Plant("Level01", 0);
+		while (!LevelState.Instance.HasWonLevel()) Run("wait 0.1");
+		Player player = GameState.Instance.player;
+		int score = player.fruitScore;
+		player.UpdateFruitScore(-1);
+		Assert.Equal(score, player.fruitScore);
+		Run("wait 1.1");
+		score = player.fruitScore;
+		player.UpdateFruitScore(-1);
+		Assert.Equal(score - 1, player.fruitScore);
+	}
+
+	[Fact]
 	public void FlowersRaiseTheScoreToTheGoal_WinTheLevel_AndBlowToTheStars()
 	{
 		Tree tree = Plant("Level01", 15);
