@@ -56,8 +56,8 @@ public class AttractPing : LittleMissBehaviour {
         defaultOuterRingColor = outerRing.color;
         defaultRadiusSpriteColor = radiusSprite.color;
         
-        // Holds branches already pinged, so each is pinged only once. 100 is only the starting
-        // capacity.
+        // Holds branches already pinged, so each is pinged only once a ping; OnEnable empties it
+        // for the next. 100 is only the starting capacity.
         branchList = new List<TreeBranch>(BRANCH_LIST_COUNT);
     }
  
@@ -74,6 +74,7 @@ public class AttractPing : LittleMissBehaviour {
         innerRing.color = defaultInnerRingColor;
         outerRing.color = defaultOuterRingColor;
         radiusSprite.color = defaultRadiusSpriteColor;
+        branchList.Clear();
    }
     
     private void SetSize() {    

@@ -114,7 +114,7 @@ public class BadNode : Moveable {
      }
 
 	public bool IsRoundRobinTurn() {
-		return (Time.frameCount % roundRobinSize == roundRobinID);
+		return (Time.frameCount % roundRobinSize == roundRobinID % roundRobinSize);
 	}
 
 	void OnDestroy() {

@@ -107,7 +107,7 @@ public class GodRay : Moveable {
 	}
 
 	public bool IsRoundRobinTurn() {
-		return (Time.frameCount % roundRobinSize == roundRobinID);
+		return (Time.frameCount % roundRobinSize == roundRobinID % roundRobinSize);
 	}
 
 	private void Update() {

@@ -8,6 +8,12 @@ public class PollenEffect : LittleMissBehaviour
     private TreeBranch myBranch;
     [HideInInspector] public Zone myZone;
     private Color defaultColor;
+
+    void Awake()
+    {
+        // Read once, before a release tints the pooled effect.
+        defaultColor = spriteRenderer.color;
+    }
     
 	public void Setup( TreeBranch branch, Zone zone )
 	{
@@ -16,7 +22,6 @@ public class PollenEffect : LittleMissBehaviour
 		myZone = zone;
 
         spriteRenderer.enabled = false;
-        defaultColor = spriteRenderer.color;
 
         // Give the pollen effect some random alpha to make sure the fills are seamless
         spriteRenderer.color = Util.SetAlpha(defaultColor, Random.Range(0.66f, 1.0f) );

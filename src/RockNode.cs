@@ -261,7 +261,7 @@ public class Obstacle : LittleMissBehaviour
 
     public bool IsRoundRobinTurn()
     {
-        return Time.frameCount % roundRobinSize == roundRobinID;
+        return Time.frameCount % roundRobinSize == roundRobinID % roundRobinSize;
     }
 
     public float GetDistance(Vector2 pos) 

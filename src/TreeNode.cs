@@ -174,6 +174,7 @@ public class TreeNode : DragNode
             if (myTrees[i] == tree)
             {
                 skipIndex = i;
+                myTrees[i] = null;
             } else if (skipIndex >= 0) {
                 myTrees[i - 1] = myTrees[i];
                 myTrees[i] = null;
@@ -221,9 +222,10 @@ public class TreeNode : DragNode
 
     public void ResetTreeNode()
     {
-        // Stops any running discovery or flash coroutine so it cannot overwrite the color set by
-        // the reset.
+        // Stops any running discovery or flash coroutine, and its colour lerp, so neither can
+        // overwrite the color set by the reset.
         StopAllCoroutines();
+        StopColor();
         StartCoroutine(Reset_Internal());
     }
 
@@ -256,7 +258,7 @@ public class TreeNode : DragNode
 
     public bool IsRoundRobinTurn()
     {
-        return Time.frameCount % roundRobinSize == roundRobinID;
+        return Time.frameCount % roundRobinSize == roundRobinID % roundRobinSize;
     }
 
     void Update()

@@ -86,7 +86,43 @@ public class HazardTests
 		int maxBranches = lower.maxBranches;
 		Run("tap 0 1", "wait 0.5");
 		Assert.Equal(maxBranches + 5, lower.maxBranches);
+		// The next tap reuses the pooled ping, which pings the same branches again.
+		Run("wait 1.5", "tap 0 1", "wait 0.5");
+		Assert.Equal(maxBranches + 10, lower.maxBranches);
 		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
+	public void ObstaclesAndGodRaysLeftAfterOthersAreDestroyedStillGetTheirTurn()
+	{
+		Play.Start("Level03");
+		var obstacles = GameState.Instance.obstacles.ToList();
+		Assert.True(obstacles.Count >= 3);
+		Obstacle last = obstacles[obstacles.Count - 1];
+		foreach (Obstacle o in obstacles.Take(obstacles.Count - 1)) Object.Destroy(o.gameObject);
+		Host.RunFrames(1);
+		Object.Instantiate(last);
+		Host.RunFrames(1);
+		Assert.True(TakesATurn(last.IsRoundRobinTurn));
+
+		Play.Start("Level06");
+		GodRay ray = Object.FindObjectOfType<GodRay>();
+		GodRay first = Object.Instantiate(ray), second = Object.Instantiate(ray);
+		Object.Destroy(ray.gameObject);
+		Object.Destroy(first.gameObject);
+		Host.RunFrames(1);
+		Object.Instantiate(second);
+		Assert.True(TakesATurn(second.IsRoundRobinTurn));
+		Assert.Empty(Host.exceptions);
+	}
+
+	static bool TakesATurn(System.Func<bool> isTurn)
+	{
+		for (int i = 0; i < 8; i++, Host.RunFrames(1))
+		{
+			if (isTurn()) return true;
+		}
+		return false;
 	}
 
 	[Fact]
@@ -101,6 +137,13 @@ public class HazardTests
 		Assert.True(woken.IsPlanted());
 		Assert.Equal(dormant.transform.position.x, woken.transform.position.x, 2);
 		Assert.Contains(GameState.Instance.trees[0].branches.Values, b => b.windVolume != null);
+
+		// Pollen effects come back from their pool in their own colour, not the last release's.
+		Run("wait 4");
+		GameState.Instance.trees[0].branches.Values.First(b => b.myFruit.Count > 0).ReleasePollen(dormant);
+		Color pollenColor = GameState.Instance.trees[0].parms.pollenEffectPrefab.spriteRenderer.color;
+		PollenEffect reused = Object.FindObjectsOfType<PollenEffect>().Single();
+		Assert.Equal(Util.SetAlpha(pollenColor, 1), Util.SetAlpha(reused.spriteRenderer.color, 1));
 		Assert.Empty(Host.exceptions);
 	}
 
