@@ -26,11 +26,9 @@ public static class Bezier
     // creates a Bezier control point to exactly hit the curve
     public static Vector3 Control(Vector3 from, Vector3 to, Vector3 curve)
     {
-        // This doubles the point's distance from the from-to line, so the curve at t = 0.5 lies at
-        // that same distance from the line.
-        Vector3 diff = Vector3.Normalize(to - from);
-        float proj_length = Vector3.Dot(diff, curve - from);
-        Vector3 normal = from + diff * proj_length;
-        return normal + (curve - normal) * 2f;
+        // The curve at t = 0.5 is half the control point plus a quarter of each end, so the control
+        // point lies twice as far from the ends' midpoint as the point to hit.
+        Vector3 middle = (from + to) * 0.5f;
+        return middle + (curve - middle) * 2f;
     }
 }

@@ -37,7 +37,7 @@ public static class Triangulate
         for (int v = nv - 1; nv > 2;)
         {
             if ((count--) <= 0)
-                return indicies.ToArray();
+                break;
             int u = v;
             if (nv <= u)
                 u = 0;

@@ -81,9 +81,10 @@ public static class Util
 	{
 		Vector3 prevPos = start;
 		float interval = 0.1f;
-		for (float t = interval; t <= 1.0f; t += interval)
+		// Counted in whole steps, as a float sum of 0.1 passes 1 and would miss the end point.
+		for (int i = 1; i * interval <= 1.0f; i++)
 		{
-			Vector3 tPos = CubicBezier.Curve(start, cp1, cp2, end, t);
+			Vector3 tPos = CubicBezier.Curve(start, cp1, cp2, end, i * interval);
 			tPos.z = 0;
 			DrawLine(prevPos, tPos, _color, _time);
 			prevPos = tPos;

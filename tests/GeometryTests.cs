@@ -81,6 +81,10 @@ public class GeometryTests
 		Vector3 mid = Bezier.Curve(a, Bezier.Control(a, b, onCurve), b, 0.5f);
 		Near(1, mid.x);
 		Near(1, mid.y);
+		onCurve = new Vector3(0.5f, 1, 0);
+		mid = Bezier.Curve(a, Bezier.Control(a, b, onCurve), b, 0.5f);
+		Near(0.5f, mid.x);
+		Near(1, mid.y);
 
 		Vector3 d = new Vector3(3, 0, 0);
 		Assert.Equal(a, CubicBezier.Curve(a, c, c, d, 0));
