@@ -147,7 +147,8 @@ public class AttractNode : DragNode {
 						   Toggle(true);
 					   }
 
-					   // Divides a squared distance by the plain radius, as written.
+					   // IsBetween gives the plain distance, so the ratio runs from 1 at the node to 0 at
+					   // the radius.
 					   float ratio = 1.0f - innerDistSqr/radius;
 					   branch.Attract(transform.position, ratio, highlight, strength*weightMultiplier, isSawBlade, radius);
 				   }

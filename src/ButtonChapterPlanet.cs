@@ -144,6 +144,7 @@ public class ButtonChapterPlanet : LittleMissBehaviour
         // Stops any pending fade or blink before Setup; CancelFadeIn then restores full size,
         // colours and the collider so the new FadeIn starts from a settled state.
         StopAllCoroutines();
+        blinkRoutine = null;
         CancelFadeIn();
         Setup();
         StartCoroutine(FadeIn(1.0f));

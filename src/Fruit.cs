@@ -141,6 +141,7 @@ public class Fruit : LittleMissBehaviour
 
         this.fallingOff = false;
         this.lost = false;
+        this.hasDoneRedistEffect = false;
 
         this.bonusFromGodRay = false;
         this.reserve = false;
@@ -569,8 +570,8 @@ public class Fruit : LittleMissBehaviour
 
     public bool RedistEffect(Fruit targetFruit, float time)
     {
-        // Only a lost, non-bonus flower sends one effect, at most once; hasDoneRedistEffect is not
-        // reset in OnEnable.
+        // Only a lost, non-bonus flower sends one effect, at most once a use; OnEnable resets
+        // hasDoneRedistEffect.
         if(!this.lost || this.hasDoneRedistEffect) return false;
         if(this.IsBonus()) return false;
         if(targetFruit == null) return false;

@@ -1276,7 +1276,7 @@ public class GameGUI : LittleMissBehaviour {
         PlayCancelSound();
         FadeGroupIn(this.inGameGroup, UI_FADE_TIME);
         FadeGroupOut(this.menuGroup, UI_FADE_TIME);
-        if (!LevelState.Instance.HasWonLevel()) {
+        if (!LevelState.Instance.HasWonLevel() && LevelState.Instance.starsScore != null) {
             LevelState.Instance.starsScore.ToggleMarkers(true, UI_FADE_TIME);
         }
     }
@@ -1627,9 +1627,9 @@ public class GameGUI : LittleMissBehaviour {
     }
 
     public void ToggleHUD() {
-        // Flips the flag then applies it, so true means the HUD is shown.
+        // Flips the flag then applies it, so true means the HUD is hidden.
         disableHUD = !disableHUD;
-        ToggleHUD(disableHUD);
+        ToggleHUD(!disableHUD);
     }
 
     /// <summary>

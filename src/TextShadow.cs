@@ -38,8 +38,8 @@ public class TextShadow : LittleMissBehaviour {
 		modpos.z -= 50;
 		this.shadowTransform.position = modpos;
 		this.shadow.enabled = this.thisGuiText.enabled;
-		// Clear text gets a clear shadow, so the shadow is never left showing alone.
-		if (this.thisGuiText.color == Color.clear) {
+		// Fully transparent text gets a clear shadow, so the shadow is never left showing alone.
+		if (this.thisGuiText.color.a == 0f) {
 			this.shadow.color = Color.clear;
 		}
 		else {
