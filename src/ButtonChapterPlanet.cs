@@ -439,8 +439,8 @@ public class ButtonChapterPlanet : LittleMissBehaviour
     public bool IsNear(Vector3 pos)
     {
         var diff = pos - transform.position;
-        // 0.1225 is 0.35 squared, so this tests for a distance under 0.35 without a square root.
-        return diff.sqrMagnitude < 0.122499995f;
+        // Squared on both sides, so this tests for a distance under 0.35 without a square root.
+        return diff.sqrMagnitude < 0.35f * 0.35f;
     }
 
     private void SetupTransitions()

@@ -114,14 +114,11 @@ public class CameraController : LittleMissBehaviour
     {
         if (LevelState.Instance.isGround)
         {
-            // The max x reuses RESTART_SMARTCAM_MAX_DELAY_PHONE, which equals 15, so bounds are
-            // symmetric at -15..15. Changing that delay would move this edge too.
-            LEVEL_BOUNDS.SetMinMax(new Vector3(-15.0f, LevelState.Instance.groundPosY - 4.0f, 0.0f), new Vector3(RESTART_SMARTCAM_MAX_DELAY_PHONE, 25.0f, 0.0f));
+            LEVEL_BOUNDS.SetMinMax(new Vector3(-15.0f, LevelState.Instance.groundPosY - 4.0f, 0.0f), new Vector3(15.0f, 25.0f, 0.0f));
         }
         else if (SceneManager.GetActiveScene().name == "CivEnding")
         {
-            // The min y reuses DEFAULT_Z, so the bottom edge is -10.
-            LEVEL_BOUNDS.SetMinMax(new Vector3(-15.0f, DEFAULT_Z, 0.0f), new Vector3(RESTART_SMARTCAM_MAX_DELAY_PHONE, 40.0f, 0.0f));
+            LEVEL_BOUNDS.SetMinMax(new Vector3(-15.0f, -10.0f, 0.0f), new Vector3(15.0f, 40.0f, 0.0f));
         }
         else if (LevelState.Instance.isMeta)
         {
@@ -129,7 +126,7 @@ public class CameraController : LittleMissBehaviour
         }
         else
         {
-            LEVEL_BOUNDS.SetMinMax(new Vector3(-15.0f, DEFAULT_Z, 0.0f), new Vector3(RESTART_SMARTCAM_MAX_DELAY_PHONE, 25.0f, 0.0f));
+            LEVEL_BOUNDS.SetMinMax(new Vector3(-15.0f, -10.0f, 0.0f), new Vector3(15.0f, 25.0f, 0.0f));
         }
 
         defaultPos = transform.position;
@@ -268,7 +265,7 @@ public class CameraController : LittleMissBehaviour
 
         // Transition time grows with the distance to the origin. At 1.5 units or less it is 2 s,
         // and at 10 units or more it is 4 s.
-        float time = cameraStart.transitionTimeOverride > 0.0f ? cameraStart.transitionTimeOverride : Mathf.Lerp(2.0f, 4.0f, Mathf.InverseLerp(1.5f, RESTART_SMARTCAM_MAX_DELAY, Vector2.Distance(defaultPos, startPos)));
+        float time = cameraStart.transitionTimeOverride > 0.0f ? cameraStart.transitionTimeOverride : Mathf.Lerp(2.0f, 4.0f, Mathf.InverseLerp(1.5f, 10.0f, Vector2.Distance(defaultPos, startPos)));
         // Zoom outlasts the move, so at the default 2 s the camera settles in position first and
         // keeps zooming until 3.32 s.
         float zoomTime = time * 1.66f;
@@ -333,7 +330,7 @@ public class CameraController : LittleMissBehaviour
         LevelState.Instance.allowManualPanZoom = false;
 
         // Same distance rule as the intro, but 3–6 s, so a 10-unit move takes 6 s.
-        float time = cameraEnd.transitionTimeOverride > 0.0f ? cameraEnd.transitionTimeOverride : Mathf.Lerp(3.0f, 6.0f, Mathf.InverseLerp(1.5f, RESTART_SMARTCAM_MAX_DELAY, Vector2.Distance(defaultPos, endPos)));
+        float time = cameraEnd.transitionTimeOverride > 0.0f ? cameraEnd.transitionTimeOverride : Mathf.Lerp(3.0f, 6.0f, Mathf.InverseLerp(1.5f, 10.0f, Vector2.Distance(defaultPos, endPos)));
         float zoomTime = time * 1.75f;
         if (cameraEnd.zoomTimeOverride > 0)
         {
@@ -542,7 +539,7 @@ public class CameraController : LittleMissBehaviour
             // After a loss the camera eases back to the default view. Smooth time goes 2→3 s as
             // distance reaches 15 units.
             float dist = Vector2.Distance(camera.transform.position, defaultPos);
-            float lostSmoothTime = Mathf.Lerp(2, 3, dist / RESTART_SMARTCAM_MAX_DELAY_PHONE);
+            float lostSmoothTime = Mathf.Lerp(2, 3, dist / 15.0f);
 
             camera.transform.position = Vector3.SmoothDamp(camera.transform.position, defaultPos, ref moveVelocity, lostSmoothTime);
 
@@ -590,7 +587,7 @@ public class CameraController : LittleMissBehaviour
         float t = Mathf.InverseLerp(0.0f, 0.3f, lerp);
         // When the target is fully visible, smoothing is a lazy 10 s. It tightens to 2 s times the
         // start factor as the target leaves the screen.
-        float maxSmoothTime = Mathf.Lerp(RESTART_SMARTCAM_MAX_DELAY, smoothTime, t);
+        float maxSmoothTime = Mathf.Lerp(10.0f, smoothTime, t);
 
         if (LevelState.Instance.HasWonLevel())
         {
@@ -614,7 +611,7 @@ public class CameraController : LittleMissBehaviour
         float idealCamSize = camera.orthographicSize * screenDistanceOutsideTargetBounds;
 
         float zoomSmoothTime = 1.85f * smartCamStartSmoothingFactor;
-        float maxZoomSmoothTime = Mathf.Lerp(RESTART_SMARTCAM_MAX_DELAY * 0.7f, zoomSmoothTime, t);
+        float maxZoomSmoothTime = Mathf.Lerp(7.0f, zoomSmoothTime, t);
         float maxSmartCamSize = GetMaxSmartCamSize();
 
         if (LevelState.Instance.HasWonLevel())
@@ -638,7 +635,7 @@ public class CameraController : LittleMissBehaviour
         // Narrow screens lower the floor, by 0.6 when resized permanently and by 0.8 otherwise.
         if (IsNarrowAspectRatio())
         {
-            min *= (LevelState.Instance.allowAspectRatioResizePermanent ? NARROW_ASPECT_RATIO : 0.8f);
+            min *= (LevelState.Instance.allowAspectRatioResizePermanent ? 0.6f : 0.8f);
         }
 
         // Below the floor it damps up to the floor. Above the max it is left to damp down without

@@ -378,8 +378,8 @@ public class Fruit : LittleMissBehaviour
             angle.x = baseAngle + Random.Range(-10.0f, 10.0f);
 
             float relDist = s.transform.position.z;
-            // MIN_SIZE is used here only as a 0.9 blend toward the petal colour, i.e. 10% darker.
-            Color cTarget = Color.Lerp(Color.black, s.color, MIN_SIZE);
+            // A 0.9 blend toward the petal colour, i.e. 10% darker.
+            Color cTarget = Color.Lerp(Color.black, s.color, 0.9f);
             if(relDist > 0)
             {
                 // Petals further back in z darken and shrink; the effect is full at z = 0.01 and
@@ -895,7 +895,7 @@ public class Fruit : LittleMissBehaviour
         targetPos = myStar.transform.position;
 
         float dist = Vector2.Distance(targetPos, petal.transform.position);
-        float speed = Random.Range(MAX_SIZE, 2.0f);
+        float speed = Random.Range(1.4f, 2.0f);
 
         if(GameState.Instance.IsFirstLevel())
         {

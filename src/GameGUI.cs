@@ -346,7 +346,7 @@ public class GameGUI : LittleMissBehaviour {
             yield return new WaitForSeconds(delay);
         }
 
-        float time = (timeOverride > 0f ? timeOverride : QUICKNAV_LERP_TIME);
+        float time = (timeOverride > 0f ? timeOverride : 1.5f);
 
         FadeGroupOut(this.inGameGroup, time);
         // The plant hint fades with the HUD over the same time.
@@ -1213,7 +1213,7 @@ public class GameGUI : LittleMissBehaviour {
 
         while (showingSkip) {
             // Alpha swings between 0.4 and 1.0 around 0.7 until showingSkip is cleared.
-            this.skipIconGroup.alpha = 0.7f + QUICKNAV_CYCLE_TIME_START * Mathf.Sin(2.5f * Time.time);
+            this.skipIconGroup.alpha = 0.7f + 0.3f * Mathf.Sin(2.5f * Time.time);
             yield return null;
         }
     }

@@ -1171,7 +1171,7 @@ public class Tree : LittleMissBehaviour {
 		}
 
 		float startPitch = 1;
-		float endPitch = TREENGLISH_TIME;
+		float endPitch = 2.5f;
 
 		float startVolume = 0.08f;
 		float endVolume = 0;
