@@ -95,9 +95,8 @@ public class Player : LittleMissBehaviour
             return false;
         }
 
-        DragNode a;
-        a = gestureObj.GetComponent<DragNode>();
-        return (a != null && a.isDraggable);
+        DragNode dragNode = gestureObj.GetComponent<DragNode>();
+        return (dragNode != null && dragNode.isDraggable);
     }
 
     // Player swipe creator on touch start
@@ -131,19 +130,15 @@ public class Player : LittleMissBehaviour
             return;
         }
 
-        int fingerIndex = -1;
-        fingerIndex = gesture.fingerIndex; // Internal Easy Touch Implementation
+        int fingerIndex = gesture.fingerIndex; // Internal Easy Touch Implementation
         if (EventSystem.current.IsPointerOverGameObject(fingerIndex))
         {
             return;
         }
 
-        Vector3 pos;
-        pos = gesture.GetTouchToWordlPoint(0);
-        Zone zone;
-        zone = null;
-        TreeNode treeNode;
-        treeNode = null;
+        Vector3 pos = gesture.GetTouchToWordlPoint(0);
+        Zone zone = null;
+        TreeNode treeNode = null;
 
         if (GameGUI.Instance.HandleExitMenu(pos))
         {
@@ -186,8 +181,7 @@ public class Player : LittleMissBehaviour
         }
         else if (canSwipe)
         {
-            PlayerSwipe pSwipe;
-            pSwipe = null;
+            PlayerSwipe pSwipe = null;
 
             foreach (PlayerSwipe s in swipes)
             {
@@ -209,8 +203,7 @@ public class Player : LittleMissBehaviour
 
     private void On_TouchDown(Gesture gesture)
     {
-        Vector3 pos;
-        pos = gesture.GetTouchToWordlPoint(0);
+        Vector3 pos = gesture.GetTouchToWordlPoint(0);
 
         if (seed != null && seed.isDragging)
         {
@@ -238,8 +231,7 @@ public class Player : LittleMissBehaviour
 
     private void On_TouchUp(Gesture gesture)
     {
-        Vector3 pos;
-        pos = gesture.GetTouchToWordlPoint(0);
+        Vector3 pos = gesture.GetTouchToWordlPoint(0);
 
         if (isPlantingTree && LevelState.Instance.allowTreenglish)
         {
@@ -323,8 +315,7 @@ public class Player : LittleMissBehaviour
     {
         if (LevelState.Instance.isMeta)
         {
-            Vector3 pos;
-            pos = gesture.GetTouchToWordlPoint(0);
+            Vector3 pos = gesture.GetTouchToWordlPoint(0);
             Ping(pos);
 
             foreach (PlayerSwipe s in swipes)
@@ -370,8 +361,7 @@ public class Player : LittleMissBehaviour
     {
         for (int j = 0; j < NUM_PLAYER_SWIPES; j++)
         {
-            PlayerSwipe swipe;
-            swipe = Instantiate(playerSwipePrefab) as PlayerSwipe;
+            PlayerSwipe swipe = Instantiate(playerSwipePrefab) as PlayerSwipe;
             swipe.transform.parent = transform;
             swipe.player = this;
             swipes.Add(swipe);
@@ -393,8 +383,7 @@ public class Player : LittleMissBehaviour
         int numTrees = numNoIce + numPlacedTrees;
         if (LevelState.Instance.isMeta)
         {
-            TreeNode[] treeNodes;
-            treeNodes = FindObjectsOfType<TreeNode>();
+            TreeNode[] treeNodes = FindObjectsOfType<TreeNode>();
             numTrees = treeNodes.Length;
         }
 
@@ -410,8 +399,7 @@ public class Player : LittleMissBehaviour
             {
                 newTree.parms = LevelState.Instance.treeParmsOverride;
             }
-            bool flag = i < numPlacedTrees;
-            newTree.Pool(flag);
+            newTree.Pool(i < numPlacedTrees);
             newTree.Recycle();
         }
 
@@ -431,8 +419,7 @@ public class Player : LittleMissBehaviour
 
     public bool IsOverGUI()
     {
-        bool yes = EventSystem.current.IsPointerOverGameObject();
-        return yes;
+        return EventSystem.current.IsPointerOverGameObject();
     }
 
     //Check Life
@@ -466,8 +453,7 @@ public class Player : LittleMissBehaviour
         }
 
         // See if we're on a treenode
-        TreeNode node;
-        node = null;
+        TreeNode node = null;
 
         foreach (TreeNode n in GameState.Instance.treeNodes)
         {
@@ -500,8 +486,7 @@ public class Player : LittleMissBehaviour
         }
 
         // See if we're on a full zone
-        bool hitZone;
-        hitZone = false;
+        bool hitZone = false;
 
         foreach (Zone zone in LevelState.Instance.zones)
         {
@@ -573,16 +558,13 @@ public class Player : LittleMissBehaviour
 
     private void TreeEnglish(Vector3 finalPos)
     {
-        Vector2 swipeVector;
-        swipeVector = finalPos - plantingStartPos;
+        Vector2 swipeVector = finalPos - plantingStartPos;
         swipeVector = Mathf.Lerp(0, 8.0f, swipeVector.magnitude / 2.5f) * swipeVector.normalized * LevelState.Instance.GetTreenglishFactor();
 
-        float swipeTime;
-        swipeTime = Mathf.Max(swipeVector.magnitude, 1.0f) * Random.Range(0.4f, 0.75f);
+        float swipeTime = Mathf.Max(swipeVector.magnitude, 1.0f) * Random.Range(0.4f, 0.75f);
 
         // Adjust the treenglish swipe direction
-        Vector2 treenglishSwipe;
-        treenglishSwipe = swipeVector;
+        Vector2 treenglishSwipe = swipeVector;
 
         // In wind levels, make it harder to bring down into the dirt
         if (LevelState.Instance.IsWind())
@@ -654,7 +636,7 @@ public class Player : LittleMissBehaviour
         }
         else
         {
-            ping.audio.pitch = beginPitch * Mathf.Pow(Mathf.Pow(2.0f, 1.0f / octaveGap), (float)pingGaps[whichPingGap]);
+            ping.audio.pitch = beginPitch * Mathf.Pow(Mathf.Pow(2.0f, 1.0f / octaveGap), pingGaps[whichPingGap]);
         }
 
         numPings = numPings + 1;

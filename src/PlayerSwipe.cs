@@ -161,11 +161,9 @@ public class PlayerSwipe : LittleMissBehaviour
             Util.DrawLine(new Vector3(prevPos.Value.x, prevPos.Value.y, -5.0f), new Vector3(currPos.x, currPos.y, -5.0f), Color.red, 1.0f);
         }
 
-        Vector2 prunePosition;
-        prunePosition = new Vector2();
+        Vector2 prunePosition = new Vector2();
 
-        Vector2 pruneVector;
-        pruneVector = new Vector2();
+        Vector2 pruneVector = new Vector2();
         Tree tree;
 
         // Collect all "kill" events first

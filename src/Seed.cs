@@ -104,13 +104,13 @@ public class Seed : LittleMissBehaviour
 		// the node's oldest tree decays.
 		if (this.myZone != null && !this.myZone.AvailableSeeds())
 		{
-			foreach (Tree current in GameState.Instance.trees)
+			foreach (Tree tree in GameState.Instance.trees)
 			{
-				if (!current.parms.isRed)
+				if (!tree.parms.isRed)
 				{
-					if (!(current == this.myTree) && current.GetZone() == this.myZone)
+					if (tree != this.myTree && tree.GetZone() == this.myZone)
 					{
-						current.Decay(1.5f);
+						tree.Decay(1.5f);
 					}
 				}
 			}
@@ -146,7 +146,7 @@ public class Seed : LittleMissBehaviour
 
         // Starts at zero so the tween grows it in over 0.3 seconds.
         this.transform.localScale = Vector3.zero;
-		LeanTween.scale(base.gameObject, this.defaultScale, 0.3f);
+		LeanTween.scale(this.gameObject, this.defaultScale, 0.3f);
 		this.SetPos(pos);
         this.transform.eulerAngles = Vector3.zero;
 
@@ -188,7 +188,7 @@ public class Seed : LittleMissBehaviour
 
 	private IEnumerator ShrinkSeed_Internal(float time = 0.3f, bool recycle = true)
 	{
-		LeanTween.scale(base.gameObject, Vector3.zero, time);
+		LeanTween.scale(this.gameObject, Vector3.zero, time);
 		yield return new WaitForSeconds(time);
 		if (recycle)
 		{
