@@ -2,9 +2,6 @@ using UnityEngine;
 using System.Collections;
 
 public class ParticleSelfDestruct : LittleMissBehaviour {
-	public ParticleSelfDestruct() {
-	}
-	
 	void OnEnable () {
 		if (this.gameObject.GetComponent<ParticleSystem>()) {
 			ParticleSystem particle = this.gameObject.GetComponent<ParticleSystem>();

@@ -38,8 +38,7 @@ public class PlayerPrefsSerializer {
         {
             string dataString   = PlayerPrefs.GetString(prefKey);
             MemoryStream memoryStream = new MemoryStream(Convert.FromBase64String(dataString));
-            T result = (T)bf.Deserialize(memoryStream);
-            return result;
+            return (T)bf.Deserialize(memoryStream);
         }
         else
         {
@@ -51,8 +50,7 @@ public class PlayerPrefsSerializer {
     {
         MemoryStream memoryStream = new MemoryStream();
         bf.Serialize(memoryStream, serializableObject);
-        string dataString = Convert.ToBase64String(memoryStream.ToArray());
-        return dataString;
+        return Convert.ToBase64String(memoryStream.ToArray());
     }
 
     public static T Decode<T>(string serialized)
@@ -60,8 +58,7 @@ public class PlayerPrefsSerializer {
         try
         {
             MemoryStream memoryStream = new MemoryStream(Convert.FromBase64String(serialized));
-            T result = (T)bf.Deserialize(memoryStream);
-            return result;    
+            return (T)bf.Deserialize(memoryStream);
         }
         catch (Exception ex)
         {

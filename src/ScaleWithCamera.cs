@@ -5,9 +5,6 @@ public class ScaleWithCamera : LittleMissBehaviour {
 	
 	public float maxScaleX = -1;
 	
-	public ScaleWithCamera() {
-	}
-	
 	void Start() {
 		this.defaultScale = transform.localScale;
 	}

@@ -2,9 +2,6 @@ using UnityEngine;
 using System.Collections;
 
 public class ScreenCaptureRig : LittleMissBehaviour {
-	public ScreenCaptureRig() {
-	}
-	
 	/// <summary>
 	/// Starts hidden; Start runs only once something activates it.
 	/// </summary>

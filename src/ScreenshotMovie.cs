@@ -64,11 +64,11 @@ public class ScreenshotMovie : MonoBehaviour {
 		}
 		
 		// naming scheme makes ffmpeg happy
-		string k = string.Format("{0}/shot {1:D04}.png", Application.dataPath + "/../" + realFolder, Time.frameCount);
+		string filename = string.Format("{0}/shot {1:D04}.png", Application.dataPath + "/../" + realFolder, Time.frameCount);
 		
 		cnt++;
 		Util.Print(cnt);
 		// A sizeMultiplier of 2 saves frames at twice the screen width and height.
-		ScreenCapture.CaptureScreenshot(k, this.sizeMultiplier);
+		ScreenCapture.CaptureScreenshot(filename, this.sizeMultiplier);
 	}
 }

@@ -7,7 +7,7 @@ public class TestFlowerSound : LittleMissBehaviour {
 	{
 		// Reseeds Unity's shared generator with the frame count, so calls in the same frame get
 		// the same volume.
-		Util.SetRandomSeed((int)Time.frameCount);
+		Util.SetRandomSeed(Time.frameCount);
 		float freq = 0.5f;
 		audio.clip = LevelState.Instance.fruitClips[0];
 		if (index > 12)
