@@ -72,7 +72,7 @@ public class PostCiv : LittleMissBehaviour
 		yield return new WaitForSeconds(2);
 
 		LevelState.Instance.camController.ZoomCameraTowardsOverTime(
-			new Vector3(0, 0, -10),
+			new Vector3(0, 0, CameraController.DEFAULT_Z),
 				5f,
 				defaultCamSize
 		);

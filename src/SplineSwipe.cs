@@ -26,10 +26,10 @@ public class SplineSwipe : LittleMissBehaviour
 
 		pathArray = path.nodes.ToArray();
 
-		// All nodes get z of -2 so the swipe is drawn at that depth.
+		// All nodes get the player swipe's z so the swipe is drawn at that depth.
 		for(int i = 0; i < path.nodeCount; ++i)
 		{
-			pathArray[i].z = -2;
+			pathArray[i].z = Player.PLAYER_SWIPE_Z;
 		}
 	}
 

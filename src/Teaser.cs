@@ -284,7 +284,7 @@ public class Teaser : LittleMissBehaviour
 	{
 		// Two camera stages: move and zoom to size 3.5 over 15 seconds, then after 15.75 seconds
 		// to size 2 over 11 seconds.
-		Vector3 zoomTowards = new Vector3(0, -3.7f, -10f);
+		Vector3 zoomTowards = new Vector3(0, -3.7f, CameraController.DEFAULT_Z);
 
 		float zoomTime = 15;
 		float moveTime = 15;
@@ -301,7 +301,7 @@ public class Teaser : LittleMissBehaviour
 
 		yield return new WaitForSeconds(15.75f);
 
-		zoomTowards = new Vector3(0, 2, -10);
+		zoomTowards = new Vector3(0, 2, CameraController.DEFAULT_Z);
 
 		zoomTime = 11;
 		moveTime = 11;

@@ -16,7 +16,7 @@ public class Trailer : MonoBehaviour {
 	{
 		float time = 20;
 		float cameraSize = 5;
-		Vector3 pos = new Vector3(0, 2.7f, -10);
+		Vector3 pos = new Vector3(0, 2.7f, CameraController.DEFAULT_Z);
 		LeanTween.move(Camera.main.gameObject, pos, time).setEase(LeanTweenType.easeInOutSine);
 		// iTween calls TweenCameraSize by name on this object every update, so renaming that
 		// method silently stops the zoom.
@@ -27,7 +27,7 @@ public class Trailer : MonoBehaviour {
 		
 		time = 4;
 		cameraSize = 0.3f;
-		pos = new Vector3(0, 6.17f, -10);
+		pos = new Vector3(0, 6.17f, CameraController.DEFAULT_Z);
 		LeanTween.move(Camera.main.gameObject, pos, time).setEase(LeanTweenType.easeInOutSine);
 		iTween.ValueTo(Camera.main.gameObject, iTween.Hash("time", time, "from", Camera.main.orthographicSize, "to", cameraSize, "easetype", iTween.EaseType.easeInOutSine, "onupdate", "TweenCameraSize", "onupdatetarget", gameObject));
 	}

@@ -29,8 +29,8 @@ public class Trailer_TimeLapse : LittleMissBehaviour
 		float startSize = cameraStart.transform.localScale.x / 16f * CameraController.GetDefaultSize();
 
 		Vector3 pos = cameraStart.position;
-		// z is set to -10 so the camera stays in front of the scene.
-		pos.z = -10;
+		// z is set to the camera's depth so the camera stays in front of the scene.
+		pos.z = CameraController.DEFAULT_Z;
 
 		Camera.main.transform.position = pos;
 		Camera.main.orthographicSize = startSize;

@@ -17,7 +17,7 @@ public class Trailer_TimeLapseIntro : LittleMissBehaviour
 		float endSize = 3;
 
 		Vector3 endPos = cameraEnd.position;
-		endPos.z = -10;
+		endPos.z = CameraController.DEFAULT_Z;
 
 		LevelState.Instance.camController.ZoomCameraTowardsOverTime(endPos, endSize, 20);
 
