@@ -140,16 +140,16 @@ public class AttractNode : DragNode {
 
 			    if (!branch.CanAttract()) continue;
 
-				   float innerDistSqr = PruneUtil.IsBetween(collider2D, branch, 0f, radiusSqr);
+				   float innerDist = PruneUtil.IsBetween(collider2D, branch, 0f, radiusSqr);
 				   // -1 means the branch is outside the range.
-				   if (innerDistSqr != -1.0f) {
+				   if (innerDist != -1.0f) {
 					   if (!isActive) {
 						   Toggle(true);
 					   }
 
 					   // IsBetween gives the plain distance, so the ratio runs from 1 at the node to 0 at
 					   // the radius.
-					   float ratio = 1.0f - innerDistSqr/radius;
+					   float ratio = 1.0f - innerDist/radius;
 					   branch.Attract(transform.position, ratio, highlight, strength*weightMultiplier, isSawBlade, radius);
 				   }
 			  }

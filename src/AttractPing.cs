@@ -166,7 +166,7 @@ public class AttractPing : LittleMissBehaviour {
     }
     
     private IEnumerator Retire_Internal() {
-        float retireTime = PING_IN_TIME;
+        float retireTime = 0.1f;
         
         collider2D.enabled = false;
         
